@@ -1,0 +1,49 @@
+using UnityEngine;
+
+using NWCommon.Lighting;
+
+public class RealtimeBlockLight : MonoBehaviour {
+
+
+    public BlockTerrain testTerrain;
+    Chunk currChunk;
+    LightCube lastLightAdd = null;
+    public byte intensity = 14;
+
+    void Start () {
+    
+    }
+	
+	// Update is called once per frame
+	void LateUpdate () {
+        // The light added last frame is removed first, so only one light exists as the object
+        // moves between chunks.
+        if (lastLightAdd != null) {
+            currChunk.mLights.Remove(lastLightAdd);
+            lastLightAdd = null;
+        }
+
+        long nIdx = testTerrain.GetIndexByPosition(transform.position);
+        currChunk = null;
+
+        if (testTerrain.mChunkHashMap.TryGetValue(nIdx, out currChunk)) {
+            
+            // Chunks below state 5 are skipped; no light is added, so nothing is removed next
+            // frame.
+            if ((int)currChunk.CurrentChunkState < 5) return;
+            
+            Vector3 blkPos = Chunk.GetPosInChunkCoords(transform.position); // obj - chunk origin
+            // Placed one block below the object's block position.
+            lastLightAdd = currChunk.AddLight((int)blkPos.x, (int)blkPos.y-1, (int)blkPos.z, intensity);
+            
+
+            // Every neighbour is relit so light crossing chunk borders is updated.
+            foreach (Chunk ch in currChunk.chunkNeighbours) {
+                ch.InitLightPropagation(false);
+                ch.PropagateLight(false);
+                ch.Relight();
+            }
+        }
+
+    }
+}
