@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using SollaRio.Container;
+using NWCommon.Container;
 using UnityEngine;
 
 public class BlockBase : MonoBehaviour

@@ -151,6 +151,7 @@ public class BlockCharacterController : MonoBehaviour
 
 		if ((collisionFlags & CollisionFlags.Below) != 0)
 			grounded = true;
+		headed = (collisionFlags & CollisionFlags.Above) != 0;
 		if (correct)
 			transform.position = finalPosition + repulseVec - center;
 		else

@@ -191,7 +191,7 @@ public class BlockPlayerModelMotor : MonoBehaviour
 
 		// Nothing moves until the chunk under the player has at least its save/load values filled,
 		// so the player cannot fall through unloaded ground.
-		if (standingC == null || standingC.CurrentChunkState < Chunk.eChunkState.FillValuesSaveLoad)
+		if (standingC == null || standingC.CurrentChunkState < Chunk.ChunkState.BlockDataLoaded)
 			return;
 
 

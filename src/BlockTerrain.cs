@@ -989,7 +989,7 @@ public class BlockTerrain : MonoBehaviour
         {
             Chunk ch = mChunkHashMap[visibleChunks[curVisIndex]];
             ConnectChunks(ch);
-            if (ch.CurrentChunkState < Chunk.ChunkState.Done)
+            if (ch.CurrentChunkState < Chunk.ChunkState.Lighted)
             {
 				UnityEngine.Debug.Log(ch.ToString2());
                 ch.GetGeometryBuffer();

@@ -73,7 +73,7 @@ public class PlayerLogic : MonoBehaviour
                 // Blocks at y 1 or below cannot be dug; the player only hears a sound.
                 if (posBeforeSet.y > 1)
                 {
-                    modChunk = targetBlock.SetOrRemove(terrain, posBeforeSet, ray, hit);
+                    modChunk = targetBlock.SetOrRemove(terrain, posBeforeSet, ray, hit, false);
                     AudioObject removeSound = AudioController.Play("dig");                    
 
                     float spreadFactor = 3;

@@ -347,7 +347,7 @@ namespace BlockEngine
 					mPathIndex++;
 					PathNode node = mPath[ mPathIndex ];
 					
-					if ( !AStarSearch.IsWalkableIndex( entityManager.terrain, node.x, node.y, node.z ) )
+					if ( !AStarSearch.IsWalkableIndex( entityManager.terrain, node.x, node.y, node.z, 0, 0, 0 ) )
 					{
 						return false; // current node no longer legal
 					}

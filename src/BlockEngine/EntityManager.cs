@@ -213,7 +213,7 @@ namespace BlockEngine
 		{
 			Chunk c = e.Value;
 			// Chunks that never finished generating have no entities to remove.
-			if ( c.CurrentChunkState == TaskState.NotStarted ) // currupted in generation, no gameobjects created
+			if ( c.CurrentChunkState == Chunk.ChunkState.UnInitialized ) // currupted in generation, no gameobjects created
 				return;
 			
 			MetaData md;

@@ -202,7 +202,7 @@ namespace BlockEngine.AI
 
 				// Cells in chunks without complete block data are skipped, so routes never enter
 				// unloaded terrain.
-				if (nodeChunk == null || nodeChunk.CurrentChunkState < ChunkState.BLOCK_DATA_COMPLETE)
+				if (nodeChunk == null || nodeChunk.CurrentChunkState < Chunk.ChunkState.BlockDataLoaded)
 					continue;
 
 				// The mask keeps the low 10 bits (0..1023), matching the 1024-entry cost table.

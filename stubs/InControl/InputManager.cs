@@ -1,0 +1,25 @@
+// Stand-in for InControl's InputManager (the active device and the update tick) and InControlManager (its scene component).
+using UnityEngine;
+
+namespace InControl
+{
+	public static class InputManager
+	{
+		public static InputDevice ActiveDevice { get; } = new InputDevice("Keyboard/Mouse");
+
+		public static ulong CurrentTick { get; private set; }
+
+		/// Advances the tick and commits every control's pending value.
+		public static void Update()
+		{
+			CurrentTick++;
+			ActiveDevice.Update(CurrentTick, Time.deltaTime);
+		}
+	}
+
+	/// Created first in the scene, so the input is updated before the game reads it.
+	public class InControlManager : MonoBehaviour
+	{
+		void Update() { InputManager.Update(); }
+	}
+}
