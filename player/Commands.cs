@@ -22,7 +22,7 @@ public static class Commands
 	public static bool Run(string line)
 	{
 		List<string> a = Split(line);
-		if (a.Count == 0 || a[0].StartsWith("#"))
+		if (a.Count == 0)
 			return true;
 		try
 		{
@@ -81,7 +81,8 @@ public static class Commands
 					go = new GameObject(a[1]);
 					Scene.Register(go);
 				}
-				go.AddComponent(FindType(Arg(a, 2)));
+				if (Arg(a, 2) != "GameObject")
+					go.AddComponent(FindType(a[2]));
 				break;
 			case "gui":
 				StandIn.ClickGuiButton(Arg(a, 1));
@@ -326,7 +327,7 @@ public static class Commands
 	}
 
 	/// <summary>Text as a value of type t: numbers, true/false, enum names, strings, x,y[,z] vectors, r,g,b[,a]
-	/// colours, scene objects and their components by name, null.</summary>
+	/// colours, scene objects and their components by name, null; lists and arrays as items split by ';'.</summary>
 	public static object Parse(string text, Type t)
 	{
 		if (t == typeof(string) || t == typeof(object))
@@ -335,6 +336,19 @@ public static class Commands
 			return null;
 		if (t.IsEnum)
 			return Enum.Parse(t, text, true);
+		if (t.IsArray || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)))
+		{
+			Type element = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
+			string[] parts = text.Length == 0 ? new string[0] : text.Split(';');
+			IList list = (IList)Activator.CreateInstance(t.IsArray ? typeof(List<>).MakeGenericType(element) : t);
+			foreach (string part in parts)
+				list.Add(Parse(part, element));
+			if (!t.IsArray)
+				return list;
+			Array array = Array.CreateInstance(element, list.Count);
+			list.CopyTo(array, 0);
+			return array;
+		}
 		if (t == typeof(Vector3) || t == typeof(Vector2) || t == typeof(Color))
 		{
 			float[] f = text.Split(',').Select(s => float.Parse(s, sInvariant)).ToArray();
@@ -374,7 +388,7 @@ public static class Commands
 		return value is IFormattable ? ((IFormattable)value).ToString(null, sInvariant) : value.ToString();
 	}
 
-	/// <summary>Words split at blanks; double quotes keep blanks inside one word.</summary>
+	/// <summary>Words split at blanks; double quotes keep blanks inside one word; a word starting with # ends the line.</summary>
 	static List<string> Split(string line)
 	{
 		List<string> words = new List<string>();
@@ -382,6 +396,8 @@ public static class Commands
 		bool quoted = false;
 		foreach (char c in line)
 		{
+			if (c == '#' && !quoted && word == null)
+				break;
 			if (c == '"')
 			{
 				quoted = !quoted;

@@ -20,8 +20,6 @@ public static class Scene
 
 	static readonly Vector3[] sFaceNormals = { Vector3.left, Vector3.right, Vector3.back, Vector3.forward, Vector3.down, Vector3.up };
 
-	public static Game Game { get; private set; }
-
 	#region lookup
 
 	/// <summary>A scene object by name: those the scene built (active or not), then any active one.</summary>
@@ -88,7 +86,9 @@ public static class Scene
 		terrain.chunkPrefab = chunk;
 		terrain.materials = materials;
 		terrain.terrainSolid = solid;
-		terrain.visibilityRange = 2;
+		terrain.visibilityRange = 3;
+		// Chunks are built on the main thread, one step a frame, so a run gives the same frames every time.
+		terrain.useMultiThreading = false;
 
 		Sky sky = Make("Sky").AddComponent<Sky>();
 
@@ -105,6 +105,7 @@ public static class Scene
 		BlockPlayerModelMotor player = BuildPlayer(terrain);
 
 		MusicManager music = Make("MusicManager", null, false).AddComponent<MusicManager>();
+		music.mUsePlaylist = true;
 
 		EntityManager entities = Make("EntityManager").AddComponent<EntityManager>();
 		entities.terrain = terrain;
@@ -151,7 +152,6 @@ public static class Scene
 
 		foreach (GameObject root in sActiveRoots)
 			root.SetActive(true);
-		Game = game;
 		return game;
 	}
 
@@ -167,7 +167,10 @@ public static class Scene
 		Transform head = Make("Head", body).transform;
 		head.localPosition = new Vector3(-0.2f, 0, 0);
 
-		go.AddComponent<BlockCharacterController>().terrain = terrain;
+		BlockCharacterController controller = go.AddComponent<BlockCharacterController>();
+		controller.terrain = terrain;
+		// At the 1/60 s step a jump's first rise (4/60) must outweigh the push that keeps the player on the ground.
+		controller.skinWidth = 0.05f;
 		BlockPlayerModelMotor motor = go.AddComponent<BlockPlayerModelMotor>();
 		motor.mainTransform = go.transform;
 		motor.bodyTransform = body;
@@ -512,7 +515,7 @@ public static class Scene
 
 	/// <summary>
 	/// A new named object. A root is made inactive at once and activated at the end of Build unless it starts
-	/// inactive; a child follows its parent unless it starts inactive itself.
+	/// inactive; a child sits at its parent's origin and follows its parent unless it starts inactive itself.
 	/// </summary>
 	static GameObject Make(string name, Transform parent = null, bool active = true)
 	{
@@ -526,6 +529,8 @@ public static class Scene
 		else
 		{
 			go.transform.parent = parent;
+			go.transform.localPosition = Vector3.zero;
+			go.transform.localRotation = Quaternion.identity;
 			go.SetActive(active);
 		}
 		Register(go);

@@ -18,6 +18,8 @@ public class DiscoveryProject : Project
 
 	public DiscoveryProject()
 	{
+		// A new world starts with the slot materials that Project reads for a missing entry.
+		mMaterials = new int[] { 47, 5, 20, 4, 556, 46, 50, 275, 48, 1, 7, 89 };
 		InitDefaultGeneratorMaterials();
 	}
 

@@ -120,7 +120,10 @@ public class InGameEditor : MonoBehaviour
         foreach (long key in terrain.visibleChunks)
         {
             Chunk chunk = terrain.mChunkHashMap[key];
+            chunk.GetGeometryBuffer();
             chunk.Relight();
+            chunk.FinishRelight();
+            chunk.FreeGeometryBuffer();
         }
     }
 

@@ -39,9 +39,12 @@ public class RealtimeBlockLight : MonoBehaviour {
 
             // Every neighbour is relit so light crossing chunk borders is updated.
             foreach (Chunk ch in currChunk.chunkNeighbours) {
+                ch.GetGeometryBuffer();
                 ch.InitLightPropagation(false);
                 ch.PropagateLight(false);
                 ch.Relight();
+                ch.FinishRelight();
+                ch.FreeGeometryBuffer();
             }
         }
 

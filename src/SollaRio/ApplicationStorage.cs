@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using UnityEngine;
 
@@ -44,7 +45,13 @@ namespace SollaRio
 		public static bool ExistsDirectory(string path) { return Directory.Exists(path); }
 		public static void CreateDirectory(string path) { Directory.CreateDirectory(path); }
 		/// <summary>Paths of the files in dir matching pattern, e.g. "*.dcdi".</summary>
-		public static string[] GetDirectoryFiles(string dir, string pattern) { return Directory.GetFiles(dir, pattern); }
+		public static string[] GetDirectoryFiles(string dir, string pattern)
+		{
+			// Sorted by name, so the world list keeps one order on every file system.
+			string[] files = Directory.GetFiles(dir, pattern);
+			Array.Sort(files, StringComparer.Ordinal);
+			return files;
+		}
 		/// <summary>Absolute path; a trailing delimiter is kept.</summary>
 		public static string GetFullPath(string path) { return Path.GetFullPath(path); }
 	}

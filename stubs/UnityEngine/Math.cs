@@ -161,31 +161,30 @@ namespace UnityEngine
 		{
 			get
 			{
-				float sx = 2f * (w * x - y * z);
-				float ex, ey, ez;
-				if (MathF.Abs(sx) < 0.9999f)
+				double qx = x, qy = y, qz = z, qw = w;
+				double sx = Math.Clamp(2.0 * (qw * qx - qy * qz), -1.0, 1.0), ex = Math.Asin(sx), ey, ez;
+				if (Math.Abs(sx) < 0.9999995)
 				{
-					ex = MathF.Asin(sx);
-					ey = MathF.Atan2(2f * (x * z + w * y), 1f - 2f * (x * x + y * y));
-					ez = MathF.Atan2(2f * (x * y + w * z), 1f - 2f * (x * x + z * z));
+					ey = Math.Atan2(2.0 * (qx * qz + qw * qy), 1.0 - 2.0 * (qx * qx + qy * qy));
+					ez = Math.Atan2(2.0 * (qx * qy + qw * qz), 1.0 - 2.0 * (qx * qx + qz * qz));
 				}
 				else
 				{
-					ex = MathF.CopySign(MathF.PI * 0.5f, sx);
-					ey = MathF.Atan2(-2f * (x * z - w * y), 1f - 2f * (y * y + z * z));
-					ez = 0f;
+					// Looking straight up or down: x snaps to +-90 and z folds into y.
+					ex = Math.CopySign(Math.PI * 0.5, sx);
+					ey = Math.Atan2(-2.0 * (qx * qz - qw * qy), 1.0 - 2.0 * (qy * qy + qz * qz));
+					ez = 0.0;
 				}
-				return new Vector3(Wrap360(ex * Mathf.Rad2Deg), Wrap360(ey * Mathf.Rad2Deg), Wrap360(ez * Mathf.Rad2Deg));
+				return new Vector3(Wrap360(ex), Wrap360(ey), Wrap360(ez));
 			}
 		}
 
-		static float Wrap360(float a)
+		static float Wrap360(double radians)
 		{
-			a %= 360f;
+			float a = (float)(radians * (180.0 / Math.PI)) % 360f;
 			if (a < 0f) a += 360f;
 			return a >= 360f ? a - 360f : a;
 		}
-
 		/// Rotation whose forward is the given direction and whose up is as near world up as possible.
 		public static Quaternion LookRotation(Vector3 forward)
 		{

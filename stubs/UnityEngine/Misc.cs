@@ -175,7 +175,7 @@ namespace UnityEngine
 
 		static void Write(string level, object message)
 		{
-			lock (sLock) Console.Out.WriteLine(level + ": " + message);
+			lock (sLock) Console.Out.WriteLine(level + ": " + (message ?? "Null"));
 		}
 		public static void Log(object message) { Write("Log", message); }
 		public static void LogWarning(object message) { Write("Warning", message); }

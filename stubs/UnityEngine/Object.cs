@@ -291,7 +291,12 @@ namespace UnityEngine
 		/// Starts the coroutine method of that name (any access level) with the argument.
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
-			return StartCoroutine((IEnumerator)Engine.Call(this, methodName, value, true));
+			if (!(Engine.Call(this, methodName, value, true) is IEnumerator routine))
+			{
+				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+				return null;
+			}
+			return StartCoroutine(routine);
 		}
 	}
 

@@ -32,6 +32,8 @@ namespace UnityEngine
 			Engine.RunAll(all, "LateUpdate");
 			Engine.RunAll(Engine.sComponents.ToArray(), "OnGUI");
 			GUI.EndFrame();
+			// Typed text is read while the keyboard is open in this frame; then it is done.
+			if (sTyped != null) { sTyped.active = false; sTyped = null; TouchScreenKeyboard.sOpen = null; }
 			Engine.ProcessDestroys();
 		}
 
@@ -39,6 +41,7 @@ namespace UnityEngine
 		public static void SetMouseButton(int button, bool down) { Input.SetMouseButton(button, down); }
 		public static void SetMousePosition(Vector3 position) { Input.sMousePosition = position; }
 		public static void SetAxis(string name, float value) { Input.sAxes[name] = value; }
+		/// GUI.Button(rect, text) (or a texture button whose texture has that name) returns true once in the next frame's OnGUI.
 		public static void ClickGuiButton(string text) { GUI.sPendingClicks.Add(text); }
 		public static void SetGuiTextField(string oldText, string newText) { GUI.sPendingText[oldText] = newText; }
 		public static void TypeKeyboard(string text)
@@ -46,9 +49,9 @@ namespace UnityEngine
 			TouchScreenKeyboard kb = TouchScreenKeyboard.sOpen;
 			if (kb == null) return;
 			kb.text = text;
-			kb.active = false;
-			TouchScreenKeyboard.sOpen = null;
+			sTyped = kb;
 		}
+		static TouchScreenKeyboard sTyped;
 
 		/// An asset GameObject: not in the scene, no life-cycle calls; Instantiate it for a live copy.
 		public static GameObject NewPrefab(string name) { return new GameObject(name, true); }
@@ -75,6 +78,8 @@ namespace UnityEngine
 			GUI.Reset();
 			Time.Reset();
 			TouchScreenKeyboard.sOpen = null;
+			sTyped = null;
+			RenderTexture.active = null;
 			quitRequested = false;
 		}
 	}
@@ -88,20 +93,24 @@ namespace UnityEngine
 		internal static readonly List<KeyValuePair<Object, float>> sPendingDestroy = new List<KeyValuePair<Object, float>>();
 		[ThreadStatic] internal static GameObject sAttaching;
 
-		static readonly Dictionary<(Type, string), MethodInfo> sMethods = new Dictionary<(Type, string), MethodInfo>();
+		static readonly Dictionary<(Type, string, bool), MethodInfo> sMethods = new Dictionary<(Type, string, bool), MethodInfo>();
 		static readonly Dictionary<Type, FieldInfo[]> sFields = new Dictionary<Type, FieldInfo[]>();
 
 		#region Messages
-		internal static MethodInfo FindMethod(Type type, string name)
+		/// The instance method of that name (any access level, base classes too) taking no argument, or one when allowArg.
+		internal static MethodInfo FindMethod(Type type, string name, bool allowArg)
 		{
 			lock (sMethods)
 			{
-				if (sMethods.TryGetValue((type, name), out MethodInfo m)) return m;
+				if (sMethods.TryGetValue((type, name, allowArg), out MethodInfo m)) return m;
 				const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 				for (Type t = type; t != null && m == null; t = t.BaseType)
 					foreach (MethodInfo mi in t.GetMethods(flags))
-						if (mi.Name == name && mi.GetParameters().Length <= 1 && (m == null || mi.GetParameters().Length == 0)) m = mi;
-				sMethods[(type, name)] = m;
+					{
+						int n = mi.GetParameters().Length;
+						if (mi.Name == name && !mi.IsGenericMethodDefinition && (n == 0 || (n == 1 && allowArg)) && (m == null || n == 0)) m = mi;
+					}
+				sMethods[(type, name, allowArg)] = m;
 				return m;
 			}
 		}
@@ -109,12 +118,11 @@ namespace UnityEngine
 		/// Calls the message method of that name if the component has one; exceptions are logged, as Unity does.
 		internal static object Call(Component c, string name, object arg = null, bool hasArg = false)
 		{
-			MethodInfo m = FindMethod(c.GetType(), name);
+			MethodInfo m = FindMethod(c.GetType(), name, hasArg);
 			if (m == null) return null;
-			ParameterInfo[] ps = m.GetParameters();
 			try
 			{
-				return m.Invoke(c, ps.Length == 0 ? null : new[] { hasArg ? arg : null });
+				return m.Invoke(c, m.GetParameters().Length == 0 ? null : new[] { arg });
 			}
 			catch (TargetInvocationException e)
 			{

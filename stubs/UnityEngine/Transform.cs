@@ -52,9 +52,9 @@ namespace UnityEngine
 			get { return mParent; }
 			set
 			{
-				if (value == mParent) return;
+				if (ReferenceEquals(value, mParent)) return;
 				for (Transform t = value; t != null; t = t.mParent)
-					if (t == this) return;
+					if (ReferenceEquals(t, this)) return;
 				Vector3 pos = position, scale = lossyScale;
 				Quaternion rot = rotation;
 				mParent?.mChildren.Remove(this);
