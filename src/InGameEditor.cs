@@ -120,10 +120,8 @@ public class InGameEditor : MonoBehaviour
         foreach (long key in terrain.visibleChunks)
         {
             Chunk chunk = terrain.mChunkHashMap[key];
-            chunk.GetGeometryBuffer();
-            chunk.Relight();
-            chunk.FinishRelight();
-            chunk.FreeGeometryBuffer();
+            if (chunk.CurrentChunkState == Chunk.ChunkState.Lighted && terrain.AddChunkToProcessQueue(chunk, true))
+                chunk.CurrentChunkState = Chunk.ChunkState.WaitingForRecolor;
         }
     }
 

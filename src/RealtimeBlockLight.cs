@@ -37,14 +37,10 @@ public class RealtimeBlockLight : MonoBehaviour {
             lastLightAdd = currChunk.AddLight((int)blkPos.x, (int)blkPos.y-1, (int)blkPos.z, intensity);
             
 
-            // Every neighbour is relit so light crossing chunk borders is updated.
+            // Every lit neighbour is queued for relighting so light crossing chunk borders is updated.
             foreach (Chunk ch in currChunk.chunkNeighbours) {
-                ch.GetGeometryBuffer();
-                ch.InitLightPropagation(false);
-                ch.PropagateLight(false);
-                ch.Relight();
-                ch.FinishRelight();
-                ch.FreeGeometryBuffer();
+                if (ch.CurrentChunkState == Chunk.ChunkState.Lighted && testTerrain.AddChunkToProcessQueue(ch, true))
+                    ch.CurrentChunkState = Chunk.ChunkState.WaitingForRelight;
             }
         }
 

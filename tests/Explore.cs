@@ -8,21 +8,17 @@ public class Explore : GameTest
 	ITestOutputHelper o;
 	public Explore(ITestOutputHelper o) { this.o = o; }
 	[Fact]
-	public void Enter()
+	public void Menu()
 	{
 		var sw = Stopwatch.StartNew();
-		Start();
-		o.WriteLine("start " + sw.ElapsedMilliseconds);
-		Run("call PlayButton UIButton OnClick", "call NewWorldButton UIButton OnClick", "set NameInput UIInput value W", "set SeedInput UIInput value 1",
-			"call GenerationToggle UIButton OnClick", "set Game Game forceCompletion true", "call StartButton UIButton OnClick");
-		o.WriteLine("entered " + sw.ElapsedMilliseconds + " loading " + game.terrain.Loading + " pos " + game.player.transform.position);
-		for (int i = 0; i < 10; i++) { Run("frames 1"); o.WriteLine(i + " pos " + game.player.transform.position + " grounded " + game.player.IsGrounded); }
-		o.WriteLine("done " + sw.ElapsedMilliseconds);
-		o.WriteLine("cam " + Camera.main.transform.position + " fwd " + Camera.main.transform.forward);
+		Start(1);
 		var map = Member<System.Collections.Generic.Dictionary<long, Chunk>>(game.terrain, "mChunkHashMap");
-		int lit = 0; foreach (var c in map.Values) if (c.CurrentChunkState >= Chunk.ChunkState.Lighted) lit++;
-		o.WriteLine("chunks " + map.Count + " lit " + lit);
-		foreach (var c in map.Values) { o.WriteLine(c.name + " " + c.CurrentChunkState + " verts " + c.GetComponent<MeshFilter>().sharedMesh?.vertexCount); break; }
-		for (int y = 4; y < 11; y++) o.WriteLine(y + ": " + game.terrain.GetBlock(new Vector3(0, y, -1)));
+		for (int i = 0; i < 200; i++) {
+			Run("frames 1");
+			Chunk c = game.terrain.GetChunkByPos(new Vector3(8, 10, -12));
+			int lit = 0; foreach (var ch in map.Values) if (ch.CurrentChunkState >= Chunk.ChunkState.Lighted) lit++;
+			if (i % 10 == 0 || (c != null && c.CurrentChunkState >= Chunk.ChunkState.Lighted)) o.WriteLine(i + " " + c?.CurrentChunkState + " verts " + c?.GetComponent<MeshFilter>().sharedMesh?.vertices?.Length + " lit " + lit + " t " + sw.ElapsedMilliseconds);
+			if (c != null && c.CurrentChunkState >= Chunk.ChunkState.Lighted) break;
+		}
 	}
 }

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Text.RegularExpressions;
 using InControl;
 using UnityEngine;
 using Xunit;
@@ -7,11 +10,15 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Base of the tests that run the game: a fresh data folder (DISCOVERY_DATA) and a reset engine per test;
-/// at the end the game quits (terrain closed, settings written), the device is released and the folder removed.
+/// Base of the tests: a fresh data folder (DISCOVERY_DATA) and a reset engine per test; the game is built and driven
+/// as the start does (Scene.Build, Commands.Run). At the end the game quits (terrain closed, settings written), the
+/// device is released and the folder removed.
 /// </summary>
 public abstract class GameTest : IDisposable
 {
+	const BindingFlags cAll = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+	static readonly Regex sCommandFailed = new Regex(@"^Error: (no |unknown command|\w+Exception: )|: missing argument", RegexOptions.Multiline);
+
 	protected readonly string Data;
 	protected Game game;
 
@@ -35,6 +42,9 @@ public abstract class GameTest : IDisposable
 	}
 
 	protected string WorldData { get { return Path.Combine(Data, "WorldData"); } }
+	protected BlockTerrain Terrain { get { return game.terrain; } }
+
+	#region driving
 
 	/// <summary>Builds the scene as the start does and runs its first frames (main menu over the background world).</summary>
 	protected Game Start(int frames = 2)
@@ -44,35 +54,100 @@ public abstract class GameTest : IDisposable
 		return game;
 	}
 
-	/// <summary>Runs player command lines; fails on a line the player reports as an error.</summary>
+	/// <summary>Runs player command lines; a line the player cannot run (or whose call throws) fails the test.</summary>
 	protected void Run(params string[] lines)
 	{
+		TextWriter console = Console.Out;
 		foreach (string line in lines)
-			Commands.Run(line);
+		{
+			StringWriter output = new StringWriter();
+			Console.SetOut(output);
+			try { Commands.Run(line); }
+			finally { Console.SetOut(console); }
+			console.Write(output.ToString());
+			Assert.False(sCommandFailed.IsMatch(output.ToString()), "'" + line + "' failed: " + output);
+		}
 	}
 
-	protected string Get(string obj, string component, string member) { return Commands.Get(obj, component, member); }
+	protected void Click(string button) { Run("call " + button + " UIButton OnClick"); }
+
+	/// <summary>Presses and releases a device control (LeftBumper places, RightBumper removes).</summary>
+	protected void Press(string control) { Run("device " + control + " 1", "frames 1", "device " + control + " 0", "frames 1"); }
+
+	/// <summary>Moves the mouse down so the player looks down by that many degrees (at sensitivity 1).</summary>
+	protected void LookDown(int degrees) { Run("mouse 0 0", "frames 1", "mouse 0 " + (-10 * degrees), "frames 1"); }
+
+	/// <summary>
+	/// Enters a new world through the menus as a player does: world list, new world, name, seed, generator
+	/// (Terrain_Basic, Terrain_Extended or Terrain_Flat), start. forceCompletion makes the load finish the chunks
+	/// around the player at once.
+	/// </summary>
+	protected void EnterNewWorld(string name, int seed = 1, string generator = "Terrain_Flat")
+	{
+		if (game == null)
+			Start();
+		Click("PlayButton");
+		Click("NewWorldButton");
+		Run("set NameInput UIInput value " + name, "set SeedInput UIInput value " + seed);
+		while (Find<UILabel>("GenerationToggleLabel").text != generator)
+			Click("GenerationToggle");
+		Run("set Game Game forceCompletion true");
+		Click("StartButton");
+		Run("frames 2");
+	}
+
+	/// <summary>From the main menu: picks the world in the list, opens its details and starts it.</summary>
+	protected void EnterSavedWorld(string name)
+	{
+		Click("PlayButton");
+		Click(SlotOf(name));
+		Click("LoadButton");
+		Run("set Game Game forceCompletion true");
+		Click("StartButton");
+		Run("frames 2");
+	}
+
+	/// <summary>The world-list slot button showing that world's name.</summary>
+	protected string SlotOf(string world)
+	{
+		for (int i = 0; i < 6; i++)
+			if (Find<LevelButton>("Slot" + i).fileName.EndsWith(world + ".dcdi") && Find<UIButton>("Slot" + i).isEnabled)
+				return "Slot" + i;
+		throw new ArgumentException("no slot shows " + world);
+	}
+
+	#endregion
+
+	#region reading
+
+	protected int Block(float x, float y, float z) { return Terrain.GetBlock(new Vector3(x, y, z)); }
+
+	protected static bool Active(string name) { return Scene.Find(name).activeInHierarchy; }
+
+	protected static T Find<T>(string name) where T : Component { return Scene.Find(name).GetComponent<T>(); }
 
 	/// <summary>A field or property of any access (the game keeps much of its state internal).</summary>
 	protected static T Member<T>(object owner, string name)
 	{
 		for (Type t = owner.GetType(); t != null; t = t.BaseType)
 		{
-			System.Reflection.FieldInfo f = t.GetField(name, cAll);
+			FieldInfo f = t.GetField(name, cAll | BindingFlags.DeclaredOnly);
 			if (f != null) return (T)f.GetValue(owner);
-			System.Reflection.PropertyInfo p = t.GetProperty(name, cAll);
+			PropertyInfo p = t.GetProperty(name, cAll | BindingFlags.DeclaredOnly);
 			if (p != null) return (T)p.GetValue(owner);
 		}
 		throw new ArgumentException("no member " + name);
 	}
 
-	/// <summary>Calls a method of any access.</summary>
-	protected static object Invoke(object owner, string name, params object[] args)
+	protected Dictionary<long, Chunk> Chunks { get { return Member<Dictionary<long, Chunk>>(Terrain, "mChunkHashMap"); } }
+
+	/// <summary>The saved project of a world, read by the game's own loader.</summary>
+	protected static DiscoveryProject LoadProject(string world)
 	{
-		return owner.GetType().GetMethod(name, cAll).Invoke(owner, args);
+		DiscoveryProject project = new DiscoveryProject();
+		Assert.True(project.Load(world), "cannot load " + world);
+		return project;
 	}
 
-	const System.Reflection.BindingFlags cAll = System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-
-	protected static T Find<T>(string name) where T : Component { return Scene.Find(name).GetComponent<T>(); }
+	#endregion
 }
