@@ -450,13 +450,13 @@ public static class Scene
 
 		Transform am = Panel(menu, "AudioMenu");
 		AudioMenu audio = am.gameObject.AddComponent<AudioMenu>();
-		audio.musicSlider = Slider("MusicSlider", am, 0, 1, audio.OnMusicChanged);
-		audio.soundSlider = Slider("SoundSlider", am, 0, 1, audio.OnSoundChanged);
+		audio.musicSlider = Slider("MusicSlider", am, 5, 1, audio.OnMusicChanged);
+		audio.soundSlider = Slider("SoundSlider", am, 5, 1, audio.OnSoundChanged);
 		Button("AudioMenuBackButton", am, menu.GoBack);
 
 		Transform cm = Panel(menu, "ControlsMenu");
 		ControlsMenu controls = cm.gameObject.AddComponent<ControlsMenu>();
-		controls.sensitivitySlider = Slider("SensitivitySlider", cm, 0, 0, controls.OnSensitivityChanged);
+		controls.sensitivitySlider = Slider("SensitivitySlider", cm, 5, 0, controls.OnSensitivityChanged);
 		Button("ControlsMenuBackButton", cm, menu.GoBack);
 
 		Transform em = Panel(menu, "ExitMenu");

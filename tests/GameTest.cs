@@ -32,7 +32,7 @@ public abstract class GameTest : IDisposable
 
 	public virtual void Dispose()
 	{
-		if (game != null && !StandIn.quitRequested)
+		if (game != null)
 			StandIn.Quit();
 		foreach (InputControlType c in Enum.GetValues(typeof(InputControlType)))
 			InputManager.ActiveDevice.SetControlValue(c, 0);
@@ -96,6 +96,13 @@ public abstract class GameTest : IDisposable
 		Run("frames 2");
 	}
 
+	/// <summary>Runs frames until the terrain has no chunk work left (at most 300).</summary>
+	protected void Settle()
+	{
+		for (int i = 0; i < 300 && Terrain.Loading; i++)
+			Run("frames 1");
+	}
+
 	/// <summary>From the main menu: picks the world in the list, opens its details and starts it.</summary>
 	protected void EnterSavedWorld(string name)
 	{
@@ -121,6 +128,11 @@ public abstract class GameTest : IDisposable
 	#region reading
 
 	protected int Block(float x, float y, float z) { return Terrain.GetBlock(new Vector3(x, y, z)); }
+
+	protected static void Near(Vector3 expected, Vector3 actual, float tolerance = 0.01f)
+	{
+		Assert.True(Vector3.Distance(expected, actual) <= tolerance, "expected " + expected + " but was " + actual);
+	}
 
 	protected static bool Active(string name) { return Scene.Find(name).activeInHierarchy; }
 

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -48,6 +49,8 @@ public class MenuJobsTests : GameTest
 			Click("NewWorldButton");
 			Run("set NameInput UIInput value " + name, "call WorldDetails WorldDetails Apply");
 			Click("WorldDetailsBackButton");
+			if (name == "Fox")
+				Assert.Equal("Page 1 / 1", Find<UILabel>("PageInfo").text);
 		}
 		Assert.True(Active("WorldMenu"));
 		Assert.Equal("Page 1 / 2", Find<UILabel>("PageInfo").text);
@@ -142,6 +145,11 @@ public class MenuJobsTests : GameTest
 		Assert.All(files, f => Assert.True(File.Exists(Path.Combine(WorldData, f)), f));
 
 		Click("PlayButton");
+		Click(SlotOf("Doomed"));
+		Click("DeleteButton");
+		Click("CancelButton");
+		Assert.True(Active("WorldMenu"));
+		Assert.All(files, f => Assert.True(File.Exists(Path.Combine(WorldData, f)), f));
 		Click(SlotOf("Doomed"));
 		Click("DeleteButton");
 		Assert.True(Active("MessageBox"));
