@@ -6,7 +6,7 @@ using TemplatesDatabase;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The author's libraries the saves and the music rest on: ValuesDictionary and BinaryArray.</summary>
+/// <summary>The author's libraries the saves, the music and new worlds rest on: ValuesDictionary, BinaryArray, MarkovNameGenerator.</summary>
 public class LibraryRulesTests : GameTest
 {
 	/// <summary>Saved to XML text and loaded back, as the .dcdi and settings.txt are.</summary>
@@ -79,5 +79,19 @@ public class LibraryRulesTests : GameTest
 		Assert.Equal("dusk", list.Search(100));
 		list.Clear();
 		Assert.Null(list.Search(12));
+	}
+
+	[Fact]
+	public void MarkovNamesAreNewEveryTimeAndKeepTheMinimumLength()
+	{
+		SollaRio.MarkovNameGenerator names = new SollaRio.MarkovNameGenerator(SollaRio.MarkovNameGenerator.data, 1, 2);
+		HashSet<string> seen = new HashSet<string>();
+		for (int i = 0; i < 30; i++)
+		{
+			string name = names.NextName;
+			Assert.True(name.Length >= 2);
+			Assert.DoesNotContain(name, SollaRio.MarkovNameGenerator.data);
+			Assert.True(seen.Add(name));
+		}
 	}
 }
