@@ -72,7 +72,8 @@ public static class Commands
 				Set(Arg(a, 1), Arg(a, 2), Arg(a, 3), Arg(a, 4));
 				break;
 			case "get":
-				Console.WriteLine(a[1] + "." + Arg(a, 2) + "." + Arg(a, 3) + " = " + Get(a[1], a[2], a[3]));
+				string got = Get(Arg(a, 1), Arg(a, 2), Arg(a, 3));
+				Console.WriteLine(a[1] + "." + a[2] + "." + a[3] + " = " + got);
 				break;
 			case "add":
 				GameObject go = Scene.Find(Arg(a, 1));
@@ -169,17 +170,19 @@ public static class Commands
 	/// <summary>Sets the last step of the path; on the way back, struct values are written into their owners.</summary>
 	static object SetPath(object owner, Type type, string[] steps, int index, string value)
 	{
+		object child;
 		if (index == steps.Length - 1)
+			child = Parse(value, StepType(owner, type, steps[index]));
+		else
 		{
-			SetStep(owner, type, steps[index], value);
-			return owner;
+			child = GetStep(owner, type, steps[index]);
+			if (child == null)
+				throw new ArgumentException(steps[index] + " is null");
+			child = SetPath(child, child.GetType(), steps, index + 1, value);
+			if (!child.GetType().IsValueType)
+				return owner;
 		}
-		object child = GetStep(owner, type, steps[index]);
-		if (child == null)
-			throw new ArgumentException(steps[index] + " is null");
-		child = SetPath(child, child.GetType(), steps, index + 1, value);
-		if (child.GetType().IsValueType)
-			SetMember(owner, type, steps[index], child);
+		SetStep(owner, type, steps[index], child);
 		return owner;
 	}
 
@@ -197,27 +200,34 @@ public static class Commands
 		return ((IList)value)[int.Parse(key)];
 	}
 
-	static void SetStep(object owner, Type type, string step, string text)
+	/// <summary>Stores value at one step "name" or "name[key]".</summary>
+	static void SetStep(object owner, Type type, string step, object value)
 	{
 		string key;
 		string name = Name(step, out key);
 		if (key == null)
 		{
-			SetMember(owner, type, name, Parse(text, Member(type, name, owner == null).Item2));
+			SetMember(owner, type, name, value);
 			return;
 		}
 		object collection = GetMember(owner, type, name);
 		if (collection is IDictionary)
-		{
-			IDictionary d = (IDictionary)collection;
-			d[Parse(key, DictionaryKey(d))] = Parse(text, collection.GetType().GetGenericArguments()[1]);
-		}
+			((IDictionary)collection)[Parse(key, DictionaryKey(collection))] = value;
 		else
-		{
-			IList list = (IList)collection;
-			Type element = collection.GetType().IsArray ? collection.GetType().GetElementType() : collection.GetType().GetGenericArguments()[0];
-			list[int.Parse(key)] = Parse(text, element);
-		}
+			((IList)collection)[int.Parse(key)] = value;
+	}
+
+	/// <summary>The type one step holds: the member's, or its collection's element (or dictionary value) type.</summary>
+	static Type StepType(object owner, Type type, string step)
+	{
+		string key;
+		string name = Name(step, out key);
+		return key == null ? Member(type, name, owner == null).Item2 : ElementType(GetMember(owner, type, name).GetType());
+	}
+
+	static Type ElementType(Type collection)
+	{
+		return collection.IsArray ? collection.GetElementType() : collection.GetGenericArguments().Last();
 	}
 
 	static string Name(string step, out string key)
@@ -232,7 +242,8 @@ public static class Commands
 		return dictionary.GetType().GetGenericArguments()[0];
 	}
 
-	static object GetMember(object owner, Type type, string name)
+	/// <summary>A field or property of any access, here or in a base type (static when owner is null).</summary>
+	public static object GetMember(object owner, Type type, string name)
 	{
 		MemberInfo m = Member(type, name, owner == null).Item1;
 		return m is FieldInfo ? ((FieldInfo)m).GetValue(owner) : ((PropertyInfo)m).GetValue(owner);
@@ -250,6 +261,14 @@ public static class Commands
 	/// <summary>The field or property (of any access, here or in a base type) and its type.</summary>
 	static Tuple<MemberInfo, Type> Member(Type type, string name, bool isStatic)
 	{
+		Tuple<MemberInfo, Type> member = TryMember(type, name, isStatic);
+		if (member == null)
+			throw new ArgumentException("no " + (isStatic ? "static " : "") + "member " + name + " in " + type.Name);
+		return member;
+	}
+
+	static Tuple<MemberInfo, Type> TryMember(Type type, string name, bool isStatic)
+	{
 		foreach (Type t in Hierarchy(type))
 		{
 			FieldInfo f = t.GetField(name, cAll);
@@ -259,15 +278,13 @@ public static class Commands
 			if (p != null && p.GetIndexParameters().Length == 0 && (p.GetMethod ?? p.SetMethod).IsStatic == isStatic)
 				return Tuple.Create((MemberInfo)p, p.PropertyType);
 		}
-		throw new ArgumentException("no " + (isStatic ? "static " : "") + "member " + name + " in " + type.Name);
+		return null;
 	}
 
 	static bool IsStaticPath(Type type, string member)
 	{
 		string key;
-		string name = Name(member.Split('.')[0], out key);
-		return Hierarchy(type).Any(t => (t.GetField(name, cAll)?.IsStatic ?? false)
-			|| ((t.GetProperty(name, cAll)?.GetMethod?.IsStatic) ?? false));
+		return TryMember(type, Name(member.Split('.')[0], out key), true) != null;
 	}
 
 	static IEnumerable<Type> Hierarchy(Type type)
@@ -338,7 +355,7 @@ public static class Commands
 			return Enum.Parse(t, text, true);
 		if (t.IsArray || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)))
 		{
-			Type element = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
+			Type element = ElementType(t);
 			string[] parts = text.Length == 0 ? new string[0] : text.Split(';');
 			IList list = (IList)Activator.CreateInstance(t.IsArray ? typeof(List<>).MakeGenericType(element) : t);
 			foreach (string part in parts)

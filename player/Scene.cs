@@ -267,13 +267,11 @@ public static class Scene
 						case "walk": block.walkSound = kv[1]; sounds.Add(kv[1]); break;
 						case "explode": block.chunkLocalPrefabs.Add(explosion); break;
 						case "light":
-							float[] c = Floats(kv[1]);
-							block.mLightColor = new Color(c[0], c[1], c[2]);
+							block.mLightColor = (Color)Commands.Parse(kv[1], typeof(Color));
 							break;
 						case "tile":
-							float[] t = Floats(kv[1]);
 							block.leftUVOffsets = block.rightUVOffsets = block.frontUVOffsets = block.backUVOffsets =
-								block.topUVOffsets = block.bottomUVOffsets = block.centerUVOffsets = new Vector2(t[0], t[1]);
+								block.topUVOffsets = block.bottomUVOffsets = block.centerUVOffsets = (Vector2)Commands.Parse(kv[1], typeof(Vector2));
 							break;
 						default: throw new FormatException("blocks.txt: unknown flag " + f[i]);
 					}
@@ -296,11 +294,6 @@ public static class Scene
 				list.Add(v);
 		}
 		return list;
-	}
-
-	static float[] Floats(string text)
-	{
-		return text.Split(',').Select(s => float.Parse(s, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
 	}
 
 	/// <summary>
@@ -356,7 +349,6 @@ public static class Scene
 	{
 		MenuLogic menu = Make("Menu").AddComponent<MenuLogic>();
 		menu.panels = new List<UIPanel>();
-		Transform m = menu.transform;
 
 		Transform main = Panel(menu, "MainMenu");
 		Button("PlayButton", main, () => menu.ShowPanel("WorldMenu"));
