@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Text.RegularExpressions;
-using InControl;
 using UnityEngine;
 using Xunit;
 
@@ -12,11 +10,10 @@ using Xunit;
 /// <summary>
 /// Base of the tests: a fresh data folder (DISCOVERY_DATA) and a reset engine per test; the game is built and driven
 /// as the start does (Scene.Build, Commands.Run). At the end the game quits (terrain closed, settings written), the
-/// device is released and the folder removed.
+/// engine (with its input device) is reset and the folder removed.
 /// </summary>
 public abstract class GameTest : IDisposable
 {
-	const BindingFlags cAll = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 	static readonly Regex sCommandFailed = new Regex(@"^Error: (no |unknown command|\w+Exception: )|: missing argument", RegexOptions.Multiline);
 
 	protected readonly string Data;
@@ -34,9 +31,6 @@ public abstract class GameTest : IDisposable
 	{
 		if (game != null)
 			StandIn.Quit();
-		foreach (InputControlType c in Enum.GetValues(typeof(InputControlType)))
-			InputManager.ActiveDevice.SetControlValue(c, 0);
-		InputManager.Update();
 		StandIn.Reset();
 		try { Directory.Delete(Data, true); } catch (IOException) { }
 	}
@@ -139,17 +133,7 @@ public abstract class GameTest : IDisposable
 	protected static T Find<T>(string name) where T : Component { return Scene.Find(name).GetComponent<T>(); }
 
 	/// <summary>A field or property of any access (the game keeps much of its state internal).</summary>
-	protected static T Member<T>(object owner, string name)
-	{
-		for (Type t = owner.GetType(); t != null; t = t.BaseType)
-		{
-			FieldInfo f = t.GetField(name, cAll | BindingFlags.DeclaredOnly);
-			if (f != null) return (T)f.GetValue(owner);
-			PropertyInfo p = t.GetProperty(name, cAll | BindingFlags.DeclaredOnly);
-			if (p != null) return (T)p.GetValue(owner);
-		}
-		throw new ArgumentException("no member " + name);
-	}
+	protected static T Member<T>(object owner, string name) { return (T)Commands.GetMember(owner, owner.GetType(), name); }
 
 	protected Dictionary<long, Chunk> Chunks { get { return Member<Dictionary<long, Chunk>>(Terrain, "mChunkHashMap"); } }
 

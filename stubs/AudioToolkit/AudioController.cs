@@ -22,17 +22,10 @@ public class AudioController : MonoBehaviour
 
 	public static AudioItem GetAudioItem(string audioID)
 	{
-		AudioCategory category;
-		return FindItem(audioID, out category);
-	}
-
-	static AudioItem FindItem(string audioID, out AudioCategory category)
-	{
-		category = null;
 		if (Instance == null) return null;
 		foreach (AudioCategory c in Instance.AudioCategories)
 			foreach (AudioItem item in c.AudioItems)
-				if (item.Name == audioID) { category = c; return item; }
+				if (item.Name == audioID) return item;
 		return null;
 	}
 
@@ -41,8 +34,7 @@ public class AudioController : MonoBehaviour
 	/// Plays the item at (and attached to) parent; an unknown item plays nothing and gives null.
 	public static AudioObject Play(string audioID, Transform parent)
 	{
-		AudioCategory category;
-		AudioItem item = FindItem(audioID, out category);
+		AudioItem item = GetAudioItem(audioID);
 		if (item == null)
 		{
 			Debug.LogWarning("Audio item not found: " + audioID);
@@ -55,9 +47,7 @@ public class AudioController : MonoBehaviour
 			go.transform.localPosition = Vector3.zero;
 		}
 		AudioObject audioObject = go.AddComponent<AudioObject>();
-		audioObject.audioItem = item;
 		audioObject.audioID = audioID;
-		audioObject.volume = category.Volume;
 		AudioClip clip = item.subItems.Length > 0 ? item.subItems[0].Clip : null;
 		audioObject.StartPlaying(clip != null ? clip.length : 0f);
 		return audioObject;
@@ -70,8 +60,6 @@ public class AudioController : MonoBehaviour
 		sMusic = Play(audioID);
 		return sMusic;
 	}
-
-	public static AudioObject GetMusicAudioObject() { return sMusic; }
 
 	public static bool IsPlaying(string audioID)
 	{

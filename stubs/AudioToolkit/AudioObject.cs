@@ -3,9 +3,7 @@ using UnityEngine;
 
 public class AudioObject : MonoBehaviour
 {
-	public AudioItem audioItem;
 	public string audioID = "";
-	public float volume = 1f;
 	public float pan;
 
 	bool mPlaying;

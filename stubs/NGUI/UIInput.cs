@@ -1,4 +1,4 @@
-// Stand-in for NGUI's UIInput: a text value shown in its label (defaultText while empty), with onChange and onSubmit lists.
+// Stand-in for NGUI's UIInput: a text value shown in its label (defaultText while empty), with its onSubmit list.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -6,7 +6,6 @@ public class UIInput : MonoBehaviour
 {
 	public UILabel label;
 	public List<EventDelegate> onSubmit = new List<EventDelegate>();
-	public List<EventDelegate> onChange = new List<EventDelegate>();
 
 	[SerializeField] string mValue = "";
 	[SerializeField] string mDefaultText = "";
@@ -14,14 +13,7 @@ public class UIInput : MonoBehaviour
 	public string value
 	{
 		get { return mValue; }
-		set
-		{
-			string v = value ?? "";
-			bool changed = v != mValue;
-			mValue = v;
-			UpdateLabel();
-			if (changed) EventDelegate.Execute(onChange);
-		}
+		set { mValue = value ?? ""; UpdateLabel(); }
 	}
 
 	public string defaultText

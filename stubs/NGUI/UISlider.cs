@@ -4,9 +4,6 @@ using UnityEngine;
 
 public class UISlider : MonoBehaviour
 {
-	/// The slider whose onChange is being dispatched.
-	public static UISlider current;
-
 	public int numberOfSteps = 0;
 	public List<EventDelegate> onChange = new List<EventDelegate>();
 
@@ -21,10 +18,7 @@ public class UISlider : MonoBehaviour
 			if (numberOfSteps > 1) v = Mathf.Round(v * (numberOfSteps - 1)) / (numberOfSteps - 1);
 			if (v == mValue) return;
 			mValue = v;
-			UISlider previous = current;
-			current = this;
-			try { EventDelegate.Execute(onChange); }
-			finally { current = previous; }
+			EventDelegate.Execute(onChange);
 		}
 	}
 }

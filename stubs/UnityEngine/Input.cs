@@ -15,20 +15,48 @@ namespace UnityEngine
 	/// Keys and buttons: GetXDown/GetXUp are true in the first frame after the change.
 	public sealed class Input
 	{
-		static readonly HashSet<KeyCode> sKeys = new HashSet<KeyCode>(), sKeysDown = new HashSet<KeyCode>(), sKeysUp = new HashSet<KeyCode>();
-		static readonly HashSet<KeyCode> sPendingDown = new HashSet<KeyCode>(), sPendingUp = new HashSet<KeyCode>();
-		static readonly HashSet<int> sButtons = new HashSet<int>(), sButtonsDown = new HashSet<int>(), sButtonsUp = new HashSet<int>();
-		static readonly HashSet<int> sPendingButtonsDown = new HashSet<int>(), sPendingButtonsUp = new HashSet<int>();
+		/// Held, pressed and released keys or buttons; a change set between frames is seen in the next frame.
+		sealed class Buttons<T>
+		{
+			readonly HashSet<T> mHeld = new HashSet<T>(), mDown = new HashSet<T>(), mUp = new HashSet<T>();
+			readonly HashSet<T> mPendingDown = new HashSet<T>(), mPendingUp = new HashSet<T>();
+
+			public bool Held(T b) { return mHeld.Contains(b); }
+			public bool Down(T b) { return mDown.Contains(b); }
+			public bool Up(T b) { return mUp.Contains(b); }
+			public void Set(T b, bool down)
+			{
+				if (down ? mHeld.Add(b) : mHeld.Remove(b)) (down ? mPendingDown : mPendingUp).Add(b);
+			}
+			public void BeginFrame()
+			{
+				Move(mPendingDown, mDown);
+				Move(mPendingUp, mUp);
+			}
+			static void Move(HashSet<T> from, HashSet<T> to)
+			{
+				to.Clear();
+				to.UnionWith(from);
+				from.Clear();
+			}
+			public void Reset()
+			{
+				foreach (HashSet<T> s in new[] { mHeld, mDown, mUp, mPendingDown, mPendingUp }) s.Clear();
+			}
+		}
+
+		static readonly Buttons<KeyCode> sKeys = new Buttons<KeyCode>();
+		static readonly Buttons<int> sButtons = new Buttons<int>();
 		internal static readonly Dictionary<string, float> sAxes = new Dictionary<string, float>();
 		internal static Vector3 sMousePosition;
 		static Vector3 sLastMousePosition, sMouseDelta;
 
-		public static bool GetKey(KeyCode key) { return sKeys.Contains(key); }
-		public static bool GetKeyDown(KeyCode key) { return sKeysDown.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return sKeysUp.Contains(key); }
-		public static bool GetMouseButton(int button) { return sButtons.Contains(button); }
-		public static bool GetMouseButtonDown(int button) { return sButtonsDown.Contains(button); }
-		public static bool GetMouseButtonUp(int button) { return sButtonsUp.Contains(button); }
+		public static bool GetKey(KeyCode key) { return sKeys.Held(key); }
+		public static bool GetKeyDown(KeyCode key) { return sKeys.Down(key); }
+		public static bool GetKeyUp(KeyCode key) { return sKeys.Up(key); }
+		public static bool GetMouseButton(int button) { return sButtons.Held(button); }
+		public static bool GetMouseButtonDown(int button) { return sButtons.Down(button); }
+		public static bool GetMouseButtonUp(int button) { return sButtons.Up(button); }
 		public static Vector3 mousePosition { get { return sMousePosition; } }
 
 		/// "Mouse X"/"Mouse Y": the mouse movement of this frame (pixels * 0.1); other axes as the player set them.
@@ -40,39 +68,21 @@ namespace UnityEngine
 		}
 		public static float GetAxis(string axisName) { return GetAxisRaw(axisName); }
 
-		internal static void SetKey(KeyCode key, bool down)
-		{
-			if (down == sKeys.Contains(key)) return;
-			if (down) { sKeys.Add(key); sPendingDown.Add(key); }
-			else { sKeys.Remove(key); sPendingUp.Add(key); }
-		}
-		internal static void SetMouseButton(int button, bool down)
-		{
-			if (down == sButtons.Contains(button)) return;
-			if (down) { sButtons.Add(button); sPendingButtonsDown.Add(button); }
-			else { sButtons.Remove(button); sPendingButtonsUp.Add(button); }
-		}
+		internal static void SetKey(KeyCode key, bool down) { sKeys.Set(key, down); }
+		internal static void SetMouseButton(int button, bool down) { sButtons.Set(button, down); }
 
 		internal static void BeginFrame()
 		{
-			Move(sPendingDown, sKeysDown);
-			Move(sPendingUp, sKeysUp);
-			Move(sPendingButtonsDown, sButtonsDown);
-			Move(sPendingButtonsUp, sButtonsUp);
+			sKeys.BeginFrame();
+			sButtons.BeginFrame();
 			sMouseDelta = sMousePosition - sLastMousePosition;
 			sLastMousePosition = sMousePosition;
-		}
-		static void Move<T>(HashSet<T> from, HashSet<T> to)
-		{
-			to.Clear();
-			to.UnionWith(from);
-			from.Clear();
 		}
 
 		internal static void Reset()
 		{
-			foreach (HashSet<KeyCode> s in new[] { sKeys, sKeysDown, sKeysUp, sPendingDown, sPendingUp }) s.Clear();
-			foreach (HashSet<int> s in new[] { sButtons, sButtonsDown, sButtonsUp, sPendingButtonsDown, sPendingButtonsUp }) s.Clear();
+			sKeys.Reset();
+			sButtons.Reset();
 			sAxes.Clear();
 			sMousePosition = sLastMousePosition = sMouseDelta = Vector3.zero;
 		}

@@ -331,7 +331,6 @@ namespace UnityEngine
 	{
 		public const float PI = MathF.PI;
 		internal const float Deg2Rad = MathF.PI / 180f;
-		internal const float Rad2Deg = 180f / MathF.PI;
 
 		public static float Abs(float f) { return MathF.Abs(f); }
 		public static float Sin(float f) { return MathF.Sin(f); }
@@ -383,9 +382,7 @@ namespace UnityEngine
 			Vector3 t = mCenter - ray.origin, d = ray.direction;
 			for (int i = 0; i < 3; i++)
 			{
-				float ti = i == 0 ? t.x : i == 1 ? t.y : t.z;
-				float ei = i == 0 ? mExtents.x : i == 1 ? mExtents.y : mExtents.z;
-				float di = i == 0 ? d.x : i == 1 ? d.y : d.z;
+				float ti = t[i], ei = mExtents[i], di = d[i];
 				if (MathF.Abs(di) > Vector3.kEpsilon)
 				{
 					float f = 1f / di, t0 = (ti + ei) * f, t1 = (ti - ei) * f;

@@ -18,12 +18,11 @@ namespace UnityEngine
 	/// No physics world: Move moves the transform by the motion and collides with nothing.
 	public class CharacterController : Collider
 	{
-		CollisionFlags mFlags;
-		public bool isGrounded { get { return (mFlags & CollisionFlags.Below) != 0; } }
+		public bool isGrounded { get { return false; } }
 		public CollisionFlags Move(Vector3 motion)
 		{
 			transform.position += motion;
-			return mFlags = CollisionFlags.None;
+			return CollisionFlags.None;
 		}
 	}
 	public class Rigidbody : Component { }
@@ -37,13 +36,12 @@ namespace UnityEngine
 	public class Animator : Behaviour
 	{
 		readonly Dictionary<string, int> mInts = new Dictionary<string, int>();
-		float mTime;
 
 		public float speed { get; set; } = 1f;
 		public int GetInteger(string name) { return mInts.TryGetValue(name, out int v) ? v : 0; }
 		public void SetInteger(string name, int value) { mInts[name] = value; }
-		/// Advances the animator's playback time.
-		public void Update(float deltaTime) { mTime += deltaTime * speed; }
+		/// No controller, so there is nothing to evaluate.
+		public void Update(float deltaTime) { }
 
 		internal override void CopyFrom(Component source, Dictionary<Object, Object> map)
 		{

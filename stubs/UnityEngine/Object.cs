@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -44,23 +45,19 @@ namespace UnityEngine
 			return Engine.Clone(original, t => { t.position = position; t.rotation = rotation; });
 		}
 
-		public static Object FindObjectOfType(Type type)
-		{
-			Object[] all = FindObjectsOfType(type);
-			return all.Length > 0 ? all[0] : null;
-		}
+		public static Object FindObjectOfType(Type type) { return Live(type).FirstOrDefault(); }
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-		public static T[] FindObjectsOfType<T>() where T : Object { return Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o); }
-		/// Live (active, in-scene) objects only.
-		public static Object[] FindObjectsOfType(Type type)
+		public static T[] FindObjectsOfType<T>() where T : Object { return Live(typeof(T)).Cast<T>().ToArray(); }
+		public static Object[] FindObjectsOfType(Type type) { return Live(type).ToArray(); }
+
+		/// Live (active, in-scene) objects of the type.
+		internal static IEnumerable<Object> Live(Type type)
 		{
-			List<Object> found = new List<Object>();
 			if (type.IsAssignableFrom(typeof(GameObject)))
 				foreach (GameObject go in Engine.sObjects)
-					if (!go.mDestroyed && go.mLive) found.Add(go);
+					if (go.mLive) yield return go;
 			foreach (Component c in Engine.sComponents)
-				if (!c.mDestroyed && c.gameObject.mLive && type.IsInstanceOfType(c)) found.Add(c);
-			return found.ToArray();
+				if (c.IsLive && type.IsInstanceOfType(c)) yield return c;
 		}
 	}
 
@@ -93,7 +90,6 @@ namespace UnityEngine
 		{
 			get { return mActiveSelf && (mTransform.mParent == null || mTransform.mParent.gameObject.activeInHierarchy); }
 		}
-		public bool CompareTag(string t) { return tag == t; }
 
 		public void SetActive(bool value)
 		{
@@ -102,20 +98,12 @@ namespace UnityEngine
 			RefreshLive();
 		}
 
-		bool IsAsset
-		{
-			get
-			{
-				Transform t = mTransform;
-				while (t.mParent != null) t = t.mParent;
-				return t.gameObject.mAsset;
-			}
-		}
-
 		/// Runs Awake/OnEnable or OnDisable on this object and its children whose "live" state changed.
+		/// Live: active, not destroyed, under a live parent or, at the root, not an asset.
 		internal void RefreshLive()
 		{
-			bool live = !mDestroyed && activeInHierarchy && !IsAsset;
+			Transform p = mTransform.mParent;
+			bool live = !mDestroyed && mActiveSelf && (p == null ? !mAsset : p.gameObject.mLive);
 			if (live != mLive)
 			{
 				mLive = live;
@@ -200,9 +188,7 @@ namespace UnityEngine
 		/// The first live object of that name.
 		public static GameObject Find(string name)
 		{
-			foreach (GameObject go in Engine.sObjects)
-				if (!go.mDestroyed && go.mLive && go.name == name) return go;
-			return null;
+			return (GameObject)Live(typeof(GameObject)).FirstOrDefault(o => o.name == name);
 		}
 	}
 
@@ -213,11 +199,12 @@ namespace UnityEngine
 
 		public Component() { mGameObject = Engine.sAttaching; }
 
+		/// Not destroyed, on a live object.
+		internal bool IsLive { get { return !mDestroyed && mGameObject != null && mGameObject.mLive; } }
+
 		public GameObject gameObject { get { return mGameObject; } }
 		public Transform transform { get { return mGameObject?.transform; } }
 		public Camera camera { get { return GetComponent<Camera>(); } }
-		public string tag { get { return mGameObject.tag; } set { mGameObject.tag = value; } }
-		public bool CompareTag(string t) { return mGameObject.tag == t; }
 
 		public Component GetComponent(Type type) { return mGameObject.GetComponent(type); }
 		public T GetComponent<T>() where T : Component { return mGameObject.GetComponent<T>(); }
@@ -250,7 +237,7 @@ namespace UnityEngine
 			{
 				if (mEnabled == value) return;
 				mEnabled = value;
-				if (mDestroyed || mGameObject == null || !mGameObject.mLive) return;
+				if (!IsLive) return;
 				if (value) Activate(); else Deactivate();
 			}
 		}
@@ -258,7 +245,7 @@ namespace UnityEngine
 		internal override void Activate()
 		{
 			base.Activate();
-			if (mEnabled && !mEnableCalled && !mDestroyed && mGameObject.mLive)
+			if (mEnabled && !mEnableCalled && IsLive)
 			{
 				mEnableCalled = true;
 				Engine.Call(this, "OnEnable");
@@ -276,11 +263,11 @@ namespace UnityEngine
 	{
 		internal bool mStarted;
 
-		internal bool IsRunning { get { return mEnabled && !mDestroyed && mGameObject != null && mGameObject.mLive; } }
+		internal bool IsRunning { get { return mEnabled && IsLive; } }
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
-			if (mGameObject == null || !mGameObject.mLive)
+			if (!IsLive)
 			{
 				Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
 				return null;

@@ -39,7 +39,7 @@ namespace UnityEngine
 		{
 			return new Color(Q(c.r), Q(c.g), Q(c.b), mFormat == TextureFormat.RGB24 ? 1f : Q(c.a));
 		}
-		static float Q(float v) { return MathF.Round(Mathf.Clamp01(v) * 255f) / 255f; }
+		static float Q(float v) { return B(v) / 255f; }
 		static int Wrap(int v, int n) { v %= n; return v < 0 ? v + n : v; }
 
 		/// Out-of-range coordinates repeat (Unity's default wrap mode).
@@ -57,18 +57,12 @@ namespace UnityEngine
 		/// Nothing to upload: the pixels already live here.
 		public void Apply() { }
 
-		/// Copies the source rect of the active RenderTexture (blank screen when none) to (destX, destY).
+		/// Copies the source rect of the screen or active RenderTexture to (destX, destY): clear black, as nothing is rendered.
 		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
 		{
-			RenderTexture rt = RenderTexture.active;
-			int sx = (int)source.x, sy = (int)source.y, w = (int)source.width, h = (int)source.height;
-			for (int j = 0; j < h; j++)
-				for (int i = 0; i < w; i++)
-				{
-					int x = sx + i, y = sy + j;
-					Color c = rt != null && x >= 0 && y >= 0 && x < rt.width && y < rt.height ? rt.mPixels[y * rt.width + x] : new Color(0f, 0f, 0f, 0f);
-					SetPixel(destX + i, destY + j, c);
-				}
+			for (int j = 0; j < (int)source.height; j++)
+				for (int i = 0; i < (int)source.width; i++)
+					SetPixel(destX + i, destY + j, new Color(0f, 0f, 0f, 0f));
 		}
 
 		public byte[] EncodeToPNG()
@@ -113,16 +107,15 @@ namespace UnityEngine
 				for (int x = 0; x < img.Width; x++)
 				{
 					int o = ((img.Height - 1 - y) * img.Width + x) * 4;
-					tex.mPixels[y * img.Width + x] = new Color(img.Data[o] / 255f, img.Data[o + 1] / 255f, img.Data[o + 2] / 255f, img.Data[o + 3] / 255f);
+					tex.mPixels[y * img.Width + x] = new Color32(img.Data[o], img.Data[o + 1], img.Data[o + 2], img.Data[o + 3]);
 				}
 			return tex;
 		}
 	}
 
-	/// Holds clear black pixels: the stand-in renders nothing into it.
+	/// A render target of a size and format; the stand-in renders nothing into it, so it reads as clear black.
 	public class RenderTexture : Texture
 	{
-		internal Color[] mPixels;
 		readonly int mDepth;
 		readonly RenderTextureFormat mFormat;
 		static readonly List<RenderTexture> sFree = new List<RenderTexture>();
@@ -133,15 +126,12 @@ namespace UnityEngine
 			mHeight = height;
 			mDepth = depth;
 			mFormat = format;
-			mPixels = new Color[width * height];
 		}
 
 		public static RenderTexture active { get; set; }
 
-		public void DiscardContents(bool discardColor, bool discardDepth)
-		{
-			if (discardColor) Array.Clear(mPixels);
-		}
+		/// Nothing to discard: nothing is ever rendered into it.
+		public void DiscardContents(bool discardColor, bool discardDepth) { }
 
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)
 		{
@@ -218,7 +208,6 @@ namespace UnityEngine
 				mTriangles.Add((int[])value.Clone());
 			}
 		}
-		public int[] GetTriangles(int submesh) { return (int[])mTriangles[submesh].Clone(); }
 		public void SetTriangles(int[] triangles, int submesh)
 		{
 			foreach (int i in triangles)
@@ -255,7 +244,6 @@ namespace UnityEngine
 	public class Renderer : Component
 	{
 		Material[] mMaterials = new Material[0];
-		Material mInstance;
 
 		public bool enabled { get; set; } = true;
 		public Material sharedMaterial
@@ -264,19 +252,8 @@ namespace UnityEngine
 			set { if (mMaterials.Length == 0) mMaterials = new Material[1]; mMaterials[0] = value; }
 		}
 		public Material[] sharedMaterials { get { return (Material[])mMaterials.Clone(); } set { mMaterials = (Material[])value.Clone(); } }
-		/// This renderer's own copy of its first material (made on first access, as Unity does).
-		public Material material
-		{
-			get
-			{
-				Material shared = sharedMaterial;
-				if (shared == null || shared == mInstance) return shared;
-				mInstance = new Material(shared) { name = shared.name + " (Instance)" };
-				sharedMaterial = mInstance;
-				return mInstance;
-			}
-			set { sharedMaterial = value; }
-		}
+		/// The game only assigns it; the first material.
+		public Material material { set { sharedMaterial = value; } }
 	}
 	public class MeshRenderer : Renderer { }
 	public class SkinnedMeshRenderer : Renderer { }
@@ -304,7 +281,7 @@ namespace UnityEngine
 			{
 				sCameras.RemoveAll(c => c.mDestroyed);
 				foreach (Camera c in sCameras)
-					if (c.mEnabled && c.gameObject.mLive && c.gameObject.tag == "MainCamera") return c;
+					if (c.mEnabled && c.IsLive && c.gameObject.tag == "MainCamera") return c;
 				return null;
 			}
 		}

@@ -61,10 +61,10 @@ namespace UnityEngine
 		{
 			quitRequested = true;
 			foreach (Component c in Engine.sComponents.ToArray())
-				if (!c.mDestroyed && c.gameObject.mLive) Engine.Call(c, "OnApplicationQuit");
+				if (c.IsLive) Engine.Call(c, "OnApplicationQuit");
 		}
 
-		/// Forgets every object, coroutine, input, GUI queue and the time.
+		/// Forgets every object, coroutine, input (the InControl device too), GUI queue and the time.
 		public static void Reset()
 		{
 			foreach (GameObject go in Engine.sObjects) go.mDestroyed = true;
@@ -75,6 +75,7 @@ namespace UnityEngine
 			Engine.sPendingDestroy.Clear();
 			Camera.sCameras.Clear();
 			Input.Reset();
+			InControl.InputManager.Reset();
 			GUI.Reset();
 			Time.Reset();
 			TouchScreenKeyboard.sOpen = null;
@@ -179,7 +180,7 @@ namespace UnityEngine
 			foreach (Coroutine co in sCoroutines.ToArray())
 			{
 				if (co.mDone) continue;
-				if (co.mOwner.mDestroyed || !co.mOwner.gameObject.mLive) co.mDone = true;
+				if (!co.mOwner.IsLive) co.mDone = true;
 				else if (co.mStartFrame < Time.frameCount && !Step(co)) co.mDone = true;
 			}
 			sCoroutines.RemoveAll(co => co.mDone);
@@ -190,7 +191,7 @@ namespace UnityEngine
 		internal static void ProcessDestroys()
 		{
 			float now = Time.time;
-			KeyValuePair<Object, float>[] due = sPendingDestroy.FindAll(p => p.Value <= now).ToArray();
+			List<KeyValuePair<Object, float>> due = sPendingDestroy.FindAll(p => p.Value <= now);
 			sPendingDestroy.RemoveAll(p => p.Value <= now);
 			foreach (KeyValuePair<Object, float> p in due) DestroyNow(p.Key);
 		}
@@ -307,7 +308,6 @@ namespace UnityEngine
 			root.name = srcRoot.name + "(Clone)";
 			root.transform.mLocalPosition = srcRoot.transform.position;
 			root.transform.mLocalRotation = srcRoot.transform.rotation;
-			root.transform.mLocalScale = srcRoot.transform.mLocalScale;
 			foreach (KeyValuePair<Object, Object> pair in map)
 				if (pair.Key is Component c) CopyFields(c, (Component)pair.Value, map);
 			pose?.Invoke(root.transform);
