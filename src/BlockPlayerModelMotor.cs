@@ -258,7 +258,7 @@ public class BlockPlayerModelMotor : MonoBehaviour
                     verticalSpeed.y = 0;
                 }
                 //--------------------------UI input handling-----------------------------
-                if (Input.GetKeyDown (KeyCode.Space) || Input.GetKeyUp (KeyCode.Space) || inputDevice.Action1.WasPressed || inputDevice.Action1.WasReleased)
+                if (Input.GetKeyDown (KeyCode.Space) || inputDevice.Action1.WasPressed)
 				{
 					Jump();
 				}

@@ -185,7 +185,7 @@ public class PlayerModelMotor : MonoBehaviour
 			
 			// When grounded and falling, vertical speed is set so this frame moves exactly 0.18
 			// down, pinning the controller to the ground (at 60 fps that is -10.8 per second).
-			// Jump is tried on both press and release, and only acts when grounded.
+			// Jump is tried on press, and only acts when grounded.
 			if (currentState == CharacterState.Active){
 				
 				//Cancel speed smoothing if on ground
@@ -194,8 +194,7 @@ public class PlayerModelMotor : MonoBehaviour
 				
 				//Jumping
 				if (Input.GetKeyDown(KeyCode.Space)
-				    || Input.GetKeyUp (KeyCode.Space)
-				    || inputDevice.Action2.WasPressed || inputDevice.Action2.WasReleased)
+				    || inputDevice.Action2.WasPressed)
 					Jump ();
 
 				// Fire events are raised only in Active state, and having no subscribers is

@@ -62,6 +62,11 @@ public class WorldJobsTests : GameTest
 		Assert.True(PlayerPos.y > start.y + 0.5f);
 		Run("frames 60");
 		Assert.Equal(start.y, PlayerPos.y, 1);
+		// the key or button held over the landing and let go on the ground does not jump again
+		Run("hold Space", "frames 70", "release Space", "frames 10");
+		Assert.Equal(start.y, PlayerPos.y, 1);
+		Run("device Action1 1", "frames 70", "device Action1 0", "frames 10");
+		Assert.Equal(start.y, PlayerPos.y, 1);
 
 		Run("set Player Transform position 0,14,0", "frames 90");
 		Assert.Equal(start.y, PlayerPos.y, 1);
