@@ -255,6 +255,8 @@ public class WorldJobsTests : GameTest
 		Assert.Equal(count + 1, entities.Entities.Count);
 		Assert.IsType<Sheep>(entities.Entities.Last());
 
+		// an animal off the loaded land is written with its chunk but not brought back
+		Run("set EntityManager EntityManager Entities[0].transform.position 5000,20,5000");
 		var saved = entities.Entities.Select(e => new { Kind = e.GetType(), Pos = e.transform.position }).ToArray();
 		BaseEntity[] animals = entities.Entities.ToArray();
 		Click("HUDBackButton");
@@ -272,6 +274,7 @@ public class WorldJobsTests : GameTest
 		Assert.NotEmpty(entities.Entities);
 		Assert.All(entities.Entities, e => Assert.Contains(saved, s => s.Kind == e.GetType() && Vector3.Distance(s.Pos, e.transform.position) < 0.3f));
 		Assert.Contains(entities.Entities, e => e is Sheep);
+		Assert.Equal(entities.Entities.Count, UnityEngine.Object.FindObjectsOfType<BaseEntity>().Length);
 	}
 
 	[Fact]

@@ -360,8 +360,10 @@ namespace BlockEngine
 				be.transform.position = epos;
 				be.transform.rotation = erot;
 				
-				newEntities.Add( be );
-				AddEntity( be );
+				if ( AddEntity( be ) )
+					newEntities.Add( be );
+				else
+					GameObject.DestroyImmediate( be.gameObject );
 
 			}
 			
