@@ -347,9 +347,8 @@ public class BlockPlayerModelMotor : MonoBehaviour
 				if (mHeadBobActive)
 				{
 					mHeadBobAngle += Mathf.PI * 0.5f * motionMag;
-					// The angle is in radians but wraps at 360, which still keeps the value
-					// bounded.
-					mHeadBobAngle %= 360;
+					// The angle is in radians and wraps at a full turn, so the wave goes on smoothly.
+					mHeadBobAngle %= 2 * Mathf.PI;
 				}
 				else
 				{

@@ -36,6 +36,12 @@ public class PlayerLogic : MonoBehaviour
 		inputHandler.Clicked += new EventHandler<ClickedEventArgs>(inputHandler_Clicked);
 	}
 
+	void OnDestroy()
+	{
+		if (inputHandler != null)
+			inputHandler.Clicked -= inputHandler_Clicked;
+	}
+
     void inputHandler_Clicked(object sender, ClickedEventArgs e)
     {
         if (!enabled)

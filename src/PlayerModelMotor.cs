@@ -260,7 +260,7 @@ public class PlayerModelMotor : MonoBehaviour
 			cf = charController.Move(moveVector);
 		}
 		// stop vertical speed when hitting the ceiling
-		if (cf == CollisionFlags.Above && verticalSpeed.y > 0.0) {
+		if ((cf & CollisionFlags.Above) != 0 && verticalSpeed.y > 0.0) {
 			verticalSpeed.y = 0f;
 		}
 		

@@ -283,7 +283,7 @@ namespace BlockEngine
 			AStarSearch ps = new AStarSearch( entityManager.terrain
 			                                  , start
 			                                  , target
-			                                  , 1.2f
+			                                  , heuristicFactor
 			                                  , SearchConnection.Instance
 			                                 );
 			return RunSearch( ps, steps );

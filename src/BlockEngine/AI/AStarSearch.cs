@@ -66,7 +66,7 @@ namespace BlockEngine.AI
 			mStaticExpandParams = sc.mStaticExpandParams;
 
 			mOpenNodes = new PriorityQueue<float, PathNode>();
-			mClosedNodes = new HashSet<PathNode>();
+			mClosedNodes = new HashSet<PathNode>(new PathNodeEqualityComparer());
 
 			mNodeAccessCache = new Dictionary<PathNode, KeyValuePair<float, PathNode>>(new PathNodeEqualityComparer());
 
