@@ -72,7 +72,13 @@ public class Portal
         mMSec = s.ReadFloat();
         mPosition = s.ReadVector();
         mRotation = s.ReadVector();
-        s.Read(mPixelData, 0, mPixelData.Length);
+        // Read may return fewer bytes than asked for, so it is called until all are in.
+        int read = 0;
+        while (read < mPixelData.Length) {
+            int n = s.Read(mPixelData, read, mPixelData.Length - read);
+            if (n <= 0) throw new EndOfStreamException();
+            read += n;
+        }
 
         GetTextureFromScreenshot();
     }

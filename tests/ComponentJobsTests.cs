@@ -214,6 +214,19 @@ public class ComponentJobsTests : GameTest
 		Assert.Equal(3f, loaded.mMSec);
 		Assert.Equal(new Vector3(7, 8, 9), loaded.mRotation);
 		Assert.Equal(Color.red, loaded.mScreenShot.GetPixels()[0]);
+
+		// a compressed stream hands out the (here random) pixels in parts
+		stream.Position = stream.Length - pixels.Length;
+		new System.Random(1).NextBytes(pixels);
+		stream.Write(pixels);
+		MemoryStream packed = new MemoryStream();
+		using (var zip = new System.IO.Compression.GZipStream(packed, System.IO.Compression.CompressionMode.Compress, true))
+			zip.Write(stream.ToArray());
+		packed.Position = 0;
+		var unpacked = new System.IO.Compression.GZipStream(packed, System.IO.Compression.CompressionMode.Decompress);
+		loaded.Load(unpacked);
+		Assert.Equal((Color)new Color32(pixels[^4], pixels[^3], pixels[^2], pixels[^1]), loaded.mScreenShot.GetPixels()[^1]);
+		Assert.Equal(-1, unpacked.ReadByte());
 	}
 
 	static string Vector(Vector3 v) { return v.x.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + "," + v.y.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + "," + v.z.ToString("R", System.Globalization.CultureInfo.InvariantCulture); }
