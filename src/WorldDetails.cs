@@ -40,13 +40,14 @@ public class WorldDetails : NGUIPanelLogic
 		// Renaming applies only to a loaded world (Apply is enabled by SetProject) whose name was
 		// edited. A new world has no files yet, so nothing is moved.
 		if (applyButton.isEnabled && activeProject.mWorldName != levelNameInput.label.text) {
-			// A failed move of the .dcda file is only logged. A failed .dcdi move throws out of
-			// Apply, so the project is not saved.
+			// A failed move of the .dcda file is logged and, like a failed .dcdi move, throws out of
+			// Apply, so the .dcdi is not moved and the project is not saved.
 			try{
 				SollaRio.ApplicationStorage.MoveFile ( SollaRio.ApplicationStorage.WorldDataPath + activeProject.mWorldName + ".dcda", SollaRio.ApplicationStorage.WorldDataPath + levelNameInput.label.text + ".dcda");
 			}
 			catch(System.Exception ex){
 				Debug.Log ( ex.Message);
+				throw;
 			}
 			SollaRio.ApplicationStorage.MoveFile ( SollaRio.ApplicationStorage.WorldDataPath + activeProject.mWorldName + ".dcdi", SollaRio.ApplicationStorage.WorldDataPath + levelNameInput.label.text + ".dcdi");
 		}

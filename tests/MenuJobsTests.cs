@@ -132,6 +132,14 @@ public class MenuJobsTests : GameTest
 		DiscoveryProject renamed = LoadProject("Beta");
 		Assert.Equal("Beta", renamed.mWorldName);
 		Assert.Equal(42, renamed.mPerlinSeed);
+
+		// the data file cannot be moved (a Gamma.dcda is in the way): nothing is renamed
+		File.WriteAllText(Path.Combine(WorldData, "Gamma.dcda"), "");
+		Run("set NameInput UIInput value Gamma");
+		Commands.Run("call ApplyButton UIButton OnClick");
+		Assert.True(File.Exists(Path.Combine(WorldData, "Beta.dcdi")));
+		Assert.True(File.Exists(Path.Combine(WorldData, "Beta.dcda")));
+		Assert.False(File.Exists(Path.Combine(WorldData, "Gamma.dcdi")));
 	}
 
 	[Fact]
