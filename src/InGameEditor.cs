@@ -233,9 +233,8 @@ public class InGameEditor : MonoBehaviour
         if (Input.GetMouseButton(0) && this.lastPos != pos)
         {
             Bresenham3D plotter = new Bresenham3D(this.leftMouseStart, pos);
-            // This cast throws if the selected material is not a MeshBlock, and it can fail even
-            // though mb is never used afterwards.
-            MeshBlock mb = (MeshBlock)this.terrain.materials.blockTypes[material];
+            // mb is null if the selected material is not a MeshBlock; it is never used afterwards.
+            MeshBlock mb = this.terrain.materials.blockTypes[material] as MeshBlock;
             curLineLength = pos - this.leftMouseStart;
             ClearPreviewObjectPool();
             foreach (Vector3 p in plotter)
@@ -707,8 +706,9 @@ public class InGameEditor : MonoBehaviour
         {
             Debug.LogException(ex);
             stream = null;
+            // When the read fails, the world is left as it is.
+            return;
         }
-        // When the read fails, an empty stream is still loaded, which leaves the world cleared.
         compressedFileStream.Position = 0;
         terrain.ClearChunks();
         terrain.Init();

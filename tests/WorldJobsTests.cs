@@ -152,6 +152,13 @@ public class WorldJobsTests : GameTest
 		Assert.Equal(saved, PlayerPos);
 		Assert.NotSame(before, Terrain.GetChunkByPos(Vector3.zero));
 		Assert.Equal(2, Block(0, 8, 0));
+
+		// without the game's callback F12 reads the level file "Quick" of the working folder: none there, the world stays
+		Find<InGameEditor>("InGameEditor").loadProjectCallBack = null;
+		before = Terrain.GetChunkByPos(Vector3.zero);
+		Run("key F12");
+		Assert.Same(before, Terrain.GetChunkByPos(Vector3.zero));
+		Assert.IsType<FileStream>(Terrain.worldDataStream);
 	}
 
 	[Fact]
@@ -174,6 +181,12 @@ public class WorldJobsTests : GameTest
 			}
 		Assert.True(line > 3, "line of " + line);
 		Assert.Equal(line, wall);
+
+		// a selected block type that is no mesh block still gets its drag preview
+		Terrain.materials.blockTypes[300] = new GameObject("Plain").AddComponent<BlockBase>();
+		Run("set InGameEditor InGameEditor material 300", "button 0 down", "frames 1", "mouse 540 360", "frames 1");
+		Assert.NotEmpty(Member<List<GameObject>>(Find<InGameEditor>("InGameEditor"), "showObjects"));
+		Run("set InGameEditor InGameEditor material 3", "button 0 up", "frames 1");
 
 		Vector3 camera = Camera.main.transform.position;
 		Run("hold D", "frames 10", "release D");
