@@ -160,7 +160,13 @@ public class Game : MonoBehaviour
         // callback.
         menu.ShowPanel("HUD", false, delegate
         {
-            LoadProject(projectToLoad);
+            // A project that fails to load leaves the terrain closed, so the game goes back to the
+            // main menu instead of into play.
+            if (!LoadProject(projectToLoad))
+            {
+                GotoMainMenu();
+                return;
+            }
             player.AttachCamera(mainCam);
 
 			player.gameObject.SetActive(true);
@@ -291,20 +297,21 @@ public class Game : MonoBehaviour
 		if (type == 1)
 		{		
 			name = name + ".jpg";
-			// OpenWrite does not truncate, so a shorter image over an older, longer file leaves
-			// trailing bytes.
-			fileStream = File.OpenWrite (name);
+			// Create truncates, so a shorter image over an older, longer file leaves no trailing
+			// bytes.
+			fileStream = File.Create (name);
 			bytes = img.EncodeToJPG (90);
 		}
 		else
 		{
 			name = name + ".png";
-			fileStream = File.OpenWrite (name);
+			fileStream = File.Create (name);
 			bytes = img.EncodeToPNG ();
 		}
 
 		fileStream.Write (bytes, 0, bytes.Length);
 		fileStream.Close ();
+		Destroy (img);
 	}
 
 	void SwitchToEditor(bool editmode) {

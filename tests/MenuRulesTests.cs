@@ -48,6 +48,12 @@ public class MenuRulesTests : GameTest
 		Assert.True(Active("WorldMenu"));
 		Assert.True(File.Exists(Path.Combine(WorldData, "Broken.dcdi")));
 		Assert.Equal("Slot0", SlotOf("Broken"));
+
+		// entered anyway (as a start straight into the world does): back to the main menu, not into play
+		Run("call Game Game GotoGame Broken");
+		Assert.True(Active("MainMenu"));
+		Assert.False(Active("HUD"));
+		Assert.NotNull(Terrain.worldDataStream);
 	}
 
 	[Fact]
