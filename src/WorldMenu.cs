@@ -55,6 +55,7 @@ public class WorldMenu : NGUIPanelLogic
 		// Example: 13 worlds in 6 slots gives 12 / 6 = 2, so 3 pages. With no worlds it gives 0,
 		// so one empty page.
 		maximumPageIndex = Mathf.Max (0, worlds.Count - 1) / slotListLabels.Count;
+		currentPageIndex = Mathf.Min (currentPageIndex, maximumPageIndex);
 		
 		loadButton.isEnabled = false;
 		deleteButton.isEnabled = false;
