@@ -90,9 +90,9 @@ public class BlockBase : MonoBehaviour
 				float t, tu, tv;
 				if(RayIntersectTriangle(ray.origin, ray.direction, data.mA [data.mC[n*3]], data.mA [data.mC[n*3+1]], data.mA [data.mC[n*3+2]], out t, out tu, out tv))
 				{
-					// Hits beyond the limit are skipped, so hasHit stays false when every hit is
-					// too far.
-					if(t > distance)
+					// Hits behind the origin (beyond a rounding margin for an origin on a face) or
+					// beyond the limit are skipped, so hasHit stays false when no hit is in range.
+					if(t < -0.0001f || t > distance)
 						continue;
 
 					hasHit = true;

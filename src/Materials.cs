@@ -57,7 +57,8 @@ public class Materials : MonoBehaviour {
 
 	/// <summary>
 	/// Reuses the first already compiled instance's tables instead of compiling again, then
-	/// destroys that instance's object, so only this one remains.
+	/// destroys that instance, so only this one remains; its object and the block types under it
+	/// stay, as the tables point at them.
 	/// </summary>
 	void Awake(){
 		Materials[] instances = GameObject.FindObjectsOfType<Materials>();
@@ -77,7 +78,7 @@ public class Materials : MonoBehaviour {
 			Compile();
 		}
 		if(main){
-			DestroyImmediate(main.gameObject);
+			DestroyImmediate(main);
 		}
 	}
 	

@@ -115,6 +115,10 @@ public class ComponentJobsTests : GameTest
 		Assert.Equal(9f, Member<RaycastHit>(Find<RayTest>("Ray"), "testrayresult").point.y, 2);
 		Chunk chunk = Terrain.GetChunkByPos(new Vector3(5, 10, 5));
 		Assert.Single(Member<List<LightCube>>(chunk, "mLights"));
+		// a ray from inside a block: the face ahead, not the one behind
+		RaycastHit inside;
+		Assert.True(Terrain.materials.blockTypes[1].Raycast(new Ray(new Vector3(0.5f, 0.5f, 0.5f), Vector3.up), out inside, 2f));
+		Assert.Equal(1f, inside.point.y, 3);
 
 		Run("set Walker Transform position 5,12,5", "set RayTo Transform position 5.5,10,5.5", "frames 1");
 		Assert.False(Find<WalkableTest>("Walker").walkable);
@@ -147,6 +151,10 @@ public class ComponentJobsTests : GameTest
 		Run("call Permutations MaterialPermutator RemovePermutations");
 		Assert.Equal(0, permutator.transform.childCount);
 		Assert.NotNull(Scene.Find("stone"));
+
+		// a second Materials takes over the compiled tables, whose block types stay alive
+		Run("add Materials2 Materials");
+		Assert.True(Find<Materials>("Materials2").blockTypes[1] != null);
 	}
 
 	[Fact]
