@@ -422,14 +422,18 @@ public class BlockTerrain : MonoBehaviour
     /// </summary>
     public void FlushWorkingQueues()
     {
-        // The loop gives up after 100 update passes that did no work. This prevents hanging
-        // forever if the queues never empty.
+        // The loop gives up after 100 update passes in a row that changed neither queue. This
+        // prevents hanging forever if the queues never empty.
         int MAX = 100;
         InternalUpdate();
         while (MAX > 0 && Loading)
         {
-            if (InternalUpdate() == 0)
+            int toProcess = chunksToProcess.Count, toFinish = chunksToFinish.Count;
+            InternalUpdate();
+            if (toProcess == chunksToProcess.Count && toFinish == chunksToFinish.Count)
                 MAX--;
+            else
+                MAX = 100;
             ChunkWorkerThread.Sleep(5);
         }
     }
@@ -716,14 +720,14 @@ public class BlockTerrain : MonoBehaviour
 		{
 			mChunkFileOffset.Clear();
 		}
-		Chunk[] chunks = GetComponentsInChildren<Chunk>();
+		Chunk[] chunks = GetComponentsInChildren<Chunk>(true);
 		for(int i=0;i<chunks.Length;i++)
 		{
 			Chunk c = chunks[i];
 			if (c.ownsGeometryBuffer)
 				c.FreeGeometryBuffer();
-			// Every Chunk child is destroyed, including pooled ones. Pooled chunks were already
-			// removed from the queue above.
+			// Every Chunk child is destroyed, inactive and pooled ones included. Pooled chunks were
+			// already removed from the queue above.
 			DestroyImmediate(chunks[i].gameObject);
 		}
 		Chunk.geomBuffers.Clear();
@@ -849,9 +853,9 @@ public class BlockTerrain : MonoBehaviour
                 if (chunksToProcess.Count > 0)
                 {
 					chunkExists = mChunkHashMap.TryGetValue(chunksToProcess[0], out cur);
-					// If the key is no longer in the map, cur is null and this line throws. The
-					// queued key has already been read at this point.
-					curState = cur.CurrentChunkState;
+					// A key that is no longer in the map is dropped without reading a state.
+					if (chunkExists)
+						curState = cur.CurrentChunkState;
                     chunksToProcess.RemoveAt(0);
                 }
             }
@@ -1119,7 +1123,8 @@ public class BlockTerrain : MonoBehaviour
             }
         }
 		// Queued build and relight requests are skipped while the chunk still waits in
-		// chunksToFinish. They are then cleared all the same, so a skipped request is lost.
+		// chunksToFinish. A skipped request is queued again after the clear, for a later pass.
+		List<long> waiting = new List<long>();
 		LinkedListNode<long> queue = chunksToProcessQueued.First;
 		while(queue != null)
 		{
@@ -1133,6 +1138,7 @@ public class BlockTerrain : MonoBehaviour
 			if (chunksToFinish.Contains(ch))
 			{
 				// there is something existing which should be updated
+				waiting.Add(key);
 				queue = queue.Next;
 				continue;
 			}
@@ -1156,6 +1162,8 @@ public class BlockTerrain : MonoBehaviour
 		}
 
         chunksToProcessQueued.Clear();
+		foreach (long key in waiting)
+			chunksToProcessQueued.AddLast(key);
 		if (refreshLight)
 		{
 			nextLightTime -= Time.deltaTime;
@@ -1211,11 +1219,11 @@ public class BlockTerrain : MonoBehaviour
         List<long> toRemove = new List<long>(visibleChunks);
 		
         visibleChunks.Clear();
-        // This dereferences activeTarget without a null check, unlike the position code above.
-        Vector3 forward = activeTarget.forward;
+        // Without an active target the position code above uses the origin; forward is then +z.
+        Vector3 forward = activeTarget != null ? activeTarget.forward : Vector3.forward;
         forward.y = 0;
         forward.Normalize();
-        Vector3 activePosition = activeTarget.position;
+        Vector3 activePosition = activePos;
         for (int curVisIndex = 0; curVisIndex < radiusIndexOffsets.Length; curVisIndex++)
         {
             long visibleIndex = activeIndex + radiusIndexOffsets[curVisIndex];

@@ -39,6 +39,14 @@ public class WorldJobsTests : GameTest
 		Assert.Equal(sky + 0.5f, game.sky.time, 2);
 		// sky time 0 is noon: the playlist's 12 o'clock song
 		Assert.True(AudioController.IsPlaying("maintheme2"));
+
+		// a queued key whose chunk is gone is dropped; without an active target the chunks round the origin are made
+		List<long> queue = Member<List<long>>(Terrain, "chunksToProcess");
+		queue.Insert(0, long.MaxValue);
+		Run("frames 1");
+		Assert.DoesNotContain(long.MaxValue, queue);
+		Run("set Terrain BlockTerrain activeTarget null", "call Terrain BlockTerrain ClearChunks", "frames 2");
+		Assert.Contains(Terrain.GetIndexByPosition(Vector3.zero), Member<List<long>>(Terrain, "visibleChunks"));
 	}
 
 	[Fact]
@@ -89,9 +97,15 @@ public class WorldJobsTests : GameTest
 
 		Click("HUDSlot1");
 		Assert.Equal(game.activeProject.mMaterials[1], Find<PlayerLogic>("Player").selectedMaterial);
+		// the chunk still waits in the finish list when the place asks for its rebuild: the rebuild comes later
+		vertices = chunk.GetComponent<MeshFilter>().sharedMesh.vertices.Length;
+		Chunk other = Terrain.GetChunkByPos(new Vector3(20, 8, 0));
+		Member<List<Chunk>>(Terrain, "chunksToFinish").AddRange(new[] { other, other, chunk });
 		Press("LeftBumper");
 		Assert.Equal(game.activeProject.mMaterials[1], Block(0, 8, -1));
 		Assert.True(AudioController.IsPlaying("stone1"));
+		Run("frames 5");
+		Assert.NotEqual(vertices, chunk.GetComponent<MeshFilter>().sharedMesh.vertices.Length);
 		Press("LeftBumper");
 		Assert.Equal(game.activeProject.mMaterials[1], Block(0, 9, -1));
 	}
