@@ -650,8 +650,8 @@ public class Chunk : MonoBehaviour
     }
 
     /// <summary>
-    /// The 1 subtracted for negative x/z turns truncation toward zero into floor-like behaviour for
-    /// chunk indices. An exact negative multiple such as -16 still comes out one chunk low (-2).
+    /// The 1 subtracted for negative x/z that are not exact multiples turns truncation toward zero
+    /// into floor behaviour for chunk indices, so -16 gives -1 and -17 gives -2.
     /// </summary>
     public static Vector3 GetChunkPos2( Vector3 pos )
     {
@@ -661,12 +661,12 @@ public class Chunk : MonoBehaviour
 
         float zD = ( pos.z/sChunkDim );
 
-        if ( pos.x < 0 )
+        if ( pos.x < 0 && xD != (int)xD )
         {
             xD--;
         }
 
-        if ( pos.z < 0 )
+        if ( pos.z < 0 && zD != (int)zD )
         {
             zD--;
         }
@@ -899,7 +899,7 @@ public class Chunk : MonoBehaviour
                     PropagateBrightnessToXYZ( x, y - 1, z, sunProp ? i : nextLevel );
                 }
 
-                if ( y < ydim - 1 )
+                if ( y < ydim - 2 )
                 {
                     // Sun never spreads above maxAll, where everything is already fully lit.
                     if ( !sunLight || sunLight && y < maxAll )
@@ -1521,6 +1521,7 @@ public class Chunk : MonoBehaviour
         
         NWCommonHelper.MemSetInt( mBlockData, 0 );
         NWCommonHelper.MemSetInt( heightMap, 0 );
+        deferredChunkGameObjects.Clear();
         
         // These offsets are static and shared by all chunks, so setting them here changes indexing
         // for every chunk.
@@ -1601,9 +1602,9 @@ public class Chunk : MonoBehaviour
                     // Here pos keeps the array y, which includes the border shift, while x and z
                     // drop it.
                     var pos = new Vector3( x - 1, y, z - 1 );
-                    // One entry is queued for each prefab, yet CreateGameObjectsAt itself creates
-                    // every prefab of the block, so a block with n prefabs gets n×n instances.
-                    foreach ( var chunkLocalPrefab in block.chunkLocalPrefabs )
+                    // One entry is queued for a block with prefabs; CreateGameObjectsAt itself
+                    // creates every prefab of the block.
+                    if ( block.chunkLocalPrefabs.Count > 0 )
                     {
                         deferredChunkGameObjects.Enqueue( new Touple<Vector3, BlockBase>( pos, block ) );
                     }
@@ -1708,12 +1709,13 @@ public class Chunk : MonoBehaviour
     }
 
     /// <summary>
-    /// The queue is read, not drained, so calling this twice creates duplicates.
+    /// The queue is drained, so calling this twice creates no duplicates.
     /// </summary>
     internal void InstantiateDeferredGameObjects()
     {
-        foreach ( var toInstantiate in deferredChunkGameObjects )
+        while ( deferredChunkGameObjects.Count > 0 )
         {
+            var toInstantiate = deferredChunkGameObjects.Dequeue();
             var pos = toInstantiate.mA;
             CreateGameObjectsAt( toInstantiate.mB, pos );
         }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BlockEngine.AI;
 using NWCommon;
 using UnityEngine;
@@ -19,6 +20,7 @@ public class TerrainRulesTests : GameTest
 		Terrain.SetBlock(new Vector3(3, 63, 4), 1);
 		Terrain.SetBlock(new Vector3(15, 8, 15), 0);
 		Terrain.SetBlock(new Vector3(-5, 20, -9), 5);
+		Terrain.SetBlock(new Vector3(10, 40, 10), 1070);
 		StandIn.Quit();
 
 		string file = Path.Combine(WorldData, "Vault.dcda");
@@ -40,6 +42,10 @@ public class TerrainRulesTests : GameTest
 		Assert.Equal(5, Block(-5, 20, -9));
 		Assert.Equal(2, Block(14, 8, 15));
 		Assert.Equal(2, Block(16, 8, 16));
+		// the lit TNT's explosion object is made once, however often the deferred objects are made
+		Chunk home = Terrain.GetChunkByPos(new Vector3(10, 40, 10));
+		typeof(Chunk).GetMethod("InstantiateDeferredGameObjects", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(home, null);
+		Assert.Single(home.GetComponentsInChildren<GameEvents.Explosion>());
 
 		Terrain.SetBlock(new Vector3(3, 1, 4), 4);
 		Click("HUDBackButton");
