@@ -10,9 +10,10 @@ public class LightBlock : MeshBlock
 	{
 		if ( !addToChunk )
 		{
-			// The light cell is taken one block below pos, while the chunk comes from pos itself;
-			// placement uses the same offset so removal finds the same light.
-			Vector3 posInChunk = Chunk.GetPosInChunkCoords ( pos + Vector3.down);
+			// The light cell is taken one block below pos (after the wrap into the chunk, so the
+			// bottom layer gives -1), while the chunk comes from pos itself; placement uses the
+			// same offset so removal finds the same light.
+			Vector3 posInChunk = Chunk.GetPosInChunkCoords ( pos ) + Vector3.down;
 			Chunk c = t.GetChunkByPos ( pos );
 			c.RemoveLight ( (int) posInChunk.x, (int) posInChunk.y, (int) posInChunk.z);
 			return t.SetBlock ( pos, 0);
@@ -21,7 +22,7 @@ public class LightBlock : MeshBlock
 		{
 			if ( mLightColor != Color.black )
 			{
-				Vector3 posInChunk = Chunk.GetPosInChunkCoords ( pos + Vector3.down);
+				Vector3 posInChunk = Chunk.GetPosInChunkCoords ( pos ) + Vector3.down;
 				Chunk c = t.GetChunkByPos ( pos );
 				// Light level is the colour's grayscale scaled to 0-15.
 				c.AddLight ( (int) posInChunk.x, (int)posInChunk.y, (int)posInChunk.z, (byte) (mLightColor.grayscale * 15) );

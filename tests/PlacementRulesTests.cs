@@ -125,6 +125,9 @@ public class PlacementRulesTests : GameTest
 		Assert.Equal(lights + 1, LightCount(pos));
 		Remove(pos);
 		Assert.Equal(lights, LightCount(pos));
+		// on the bottom layer the light is one below, as everywhere, not wrapped to the top
+		Put(89, new Vector3(3, 0, 3), Vector3.down, Vector3.up);
+		Assert.Equal(new Vector3(3, -1, 3), Member<List<LightCube>>(Terrain.GetChunkByPos(pos), "mLights")[lights].mOffset);
 	}
 
 	[Fact]
