@@ -88,7 +88,7 @@ public class ChunkWorkerThread
                 {
                     mFunc();
                     // Cleared only after mFunc returns, so a caller reading false knows the work
-                    // has finished; if mFunc throws, the flag stays true and the work runs again.
+                    // has finished; if mFunc throws, the handler below clears it as well.
                     this.Start = false;
                 }
                 else
@@ -100,8 +100,9 @@ public class ChunkWorkerThread
             catch (Exception ex)
             {
                 // Logged and swallowed so one failure does not end the thread; setting Running
-                // false is the only exit.
+                // false is the only exit. The failed run counts as finished.
                 Debug.LogException(ex);
+                this.Start = false;
             }
         }
         

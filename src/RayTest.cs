@@ -37,11 +37,11 @@ public class RayTest : MonoBehaviour {
         // so the test covers exactly the start-to-end segment.
         testray = new Ray(start.position, delta);
 
-        // A single test chunk takes priority; otherwise the whole terrain is tested only once its
-        // chunk map exists.
+        // A single test chunk takes priority; otherwise the whole terrain is tested only once it is
+        // assigned and its chunk map exists.
         if (testChunk != null) {
             hit = testChunk.Raycast(testray, out testrayresult, delta.magnitude, ignoreNonWalkable, returnSubBlockPosition);
-        } else if (terrain.mChunkHashMap != null) { 
+        } else if (terrain != null && terrain.mChunkHashMap != null) { 
 
             hit = terrain.Raycast(testray, out testrayresult, delta.magnitude, ignoreNonWalkable, returnSubBlockPosition);
         }

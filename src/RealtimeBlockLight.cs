@@ -17,10 +17,15 @@ public class RealtimeBlockLight : MonoBehaviour {
 	// Update is called once per frame
 	void LateUpdate () {
         // The light added last frame is removed first, so only one light exists as the object
-        // moves between chunks.
+        // moves between chunks; its lit neighbours are queued for relighting so the removal shows
+        // even when no light is added below.
         if (lastLightAdd != null) {
             currChunk.mLights.Remove(lastLightAdd);
             lastLightAdd = null;
+            foreach (Chunk ch in currChunk.chunkNeighbours) {
+                if (ch != null && ch.CurrentChunkState == Chunk.ChunkState.Lighted && testTerrain.AddChunkToProcessQueue(ch, true))
+                    ch.CurrentChunkState = Chunk.ChunkState.WaitingForRelight;
+            }
         }
 
         long nIdx = testTerrain.GetIndexByPosition(transform.position);
