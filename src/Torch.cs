@@ -9,7 +9,7 @@ public class Torch : MeshBlock
 	public override Chunk SetOrRemove (BlockTerrain t, Vector3 pos, Ray r, RaycastHit hit, bool addToChunk)
 	{
 		Chunk c = null;
-		Vector3 posInChunk = Chunk.GetPosInChunkCoords ( pos + Vector3.down);
+		Vector3 posInChunk = Chunk.GetPosInChunkCoords ( pos ) + Vector3.down;
 		if ( !addToChunk )
 		{
 			c = t.GetChunkByPos ( pos );

@@ -139,9 +139,10 @@ namespace TerrainGenerators
                 // creating deferred objects (trees)
                 foreach (DeferredCreation dc in deferredObjects)
                 {
-                    // Trunk height 4 or 5; the upper bound of Next is exclusive.
+                    // Trunk height 4 or 5; the upper bound of Next is exclusive. The trunk stands on
+                    // the surface block and reaches the cell just below the crown's centre.
                     int treeHeight = rand.Next(dc.additional1, dc.additional2);
-                    for (int i = dc.y; i < dc.y + treeHeight; ++i)
+                    for (int i = dc.y + 1; i <= dc.y + treeHeight; ++i)
                     {
                         blockData[Chunk.get1DIndex(dc.x, i, dc.z)] = dc.material;
                     }
