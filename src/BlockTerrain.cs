@@ -128,7 +128,7 @@ public class BlockTerrain : MonoBehaviour
         lastActiveIndex = long.MinValue; // so the chunks will be inited!
         // 2^16 = 65536 chunks per axis. The key for any in-range coordinate pair is below 2^32, so
         // it fits easily in a long.
-        mMaxWorldChunkCountPerDimension = (long)Mathf.Pow((float)2, 16);
+        mMaxWorldChunkCountPerDimension = (long)Mathf.Pow(2, 16);
         mMaxWorldChunkCountPerDimensionHalf = mMaxWorldChunkCountPerDimension / 2;
         mMaxWorldChunkCountPerDimensionFixOffset = mMaxWorldChunkCountPerDimensionHalf + mMaxWorldChunkCountPerDimensionHalf * mMaxWorldChunkCountPerDimension;
 
@@ -182,8 +182,7 @@ public class BlockTerrain : MonoBehaviour
         // So chunk (0,0) maps to 2147516416, and chunk (1,0) maps to 2147516417. Coordinates
         // outside -32768..32767 wrap into another row. Before Init runs the size is 0, and every
         // key collapses to chunkX.
-        long index = chunkX + mMaxWorldChunkCountPerDimensionHalf + (chunkZ + mMaxWorldChunkCountPerDimensionHalf) * mMaxWorldChunkCountPerDimension;
-        return index;
+        return chunkX + mMaxWorldChunkCountPerDimensionHalf + (chunkZ + mMaxWorldChunkCountPerDimensionHalf) * mMaxWorldChunkCountPerDimension;
     }
     /// <summary>
     /// Gets the unique key by the position
@@ -923,7 +922,7 @@ public class BlockTerrain : MonoBehaviour
             curNeighbour.informCount++;
             // A neighbour moves forward only once all of its own neighbours are loaded and it is
             // still behind NeighboursLoaded. The front of the queue gives it priority.
-            if (curNeighbour.NeighboursLoaded && (int)curNeighbour.CurrentChunkState < (int)Chunk.ChunkState.NeighboursLoaded)
+            if (curNeighbour.NeighboursLoaded && curNeighbour.CurrentChunkState < Chunk.ChunkState.NeighboursLoaded)
             {
                 curNeighbour.CurrentChunkState = Chunk.ChunkState.NeighboursLoaded;
                 AddChunkToProcessQueue(curNeighbour, false);
@@ -1115,8 +1114,6 @@ public class BlockTerrain : MonoBehaviour
 					finishedChunk.FreeGeometryBuffer();
                     break;
                 default:
-					string name = string.Empty;
-					
                     UnityEngine.Debug.Log("--- finishChunk : " + finishedChunk.ToString2() + " State = " + finishedChunk.CurrentChunkState);
 					finishedChunk.FreeGeometryBuffer();
                     break;
@@ -1214,7 +1211,7 @@ public class BlockTerrain : MonoBehaviour
         {
             long neighbourIndex = activeIndex + circleNeighbourIndexOffsets[curNIndex];
             known.Add(neighbourIndex);
-            Chunk ch = FindOrCreateChunk(neighbourIndex);
+            FindOrCreateChunk(neighbourIndex);
         }
         List<long> toRemove = new List<long>(visibleChunks);
 		
@@ -1223,12 +1220,11 @@ public class BlockTerrain : MonoBehaviour
         Vector3 forward = activeTarget != null ? activeTarget.forward : Vector3.forward;
         forward.y = 0;
         forward.Normalize();
-        Vector3 activePosition = activePos;
         for (int curVisIndex = 0; curVisIndex < radiusIndexOffsets.Length; curVisIndex++)
         {
             long visibleIndex = activeIndex + radiusIndexOffsets[curVisIndex];
             Chunk ch = FindOrCreateChunk(visibleIndex);
-            Vector3 toObject = ch.mBoundingBox.center - activePosition;
+            Vector3 toObject = ch.mBoundingBox.center - activePos;
             toObject.y = 0;
             float direction = Vector3.Dot(forward, toObject.normalized);
             // In FoV mode, chunks behind or to the side of the target are skipped (dot product
@@ -1283,7 +1279,7 @@ public class BlockTerrain : MonoBehaviour
                 case Chunk.ChunkState.WaitingForDependencies:
                     if (ch.NeighboursLoaded)
                     {
-                        if((int)ch.CurrentChunkState < (int)Chunk.ChunkState.NeighboursLoaded)
+                        if(ch.CurrentChunkState < Chunk.ChunkState.NeighboursLoaded)
                         ch.CurrentChunkState = Chunk.ChunkState.NeighboursLoaded;
                         AddChunkToProcessQueue(ch,false);
                     }
