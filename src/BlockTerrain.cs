@@ -423,16 +423,16 @@ public class BlockTerrain : MonoBehaviour
     {
         // The loop gives up after 100 update passes in a row that changed neither queue. This
         // prevents hanging forever if the queues never empty.
-        int MAX = 100;
+        int idlePassesLeft = 100;
         InternalUpdate();
-        while (MAX > 0 && Loading)
+        while (idlePassesLeft > 0 && Loading)
         {
             int toProcess = chunksToProcess.Count, toFinish = chunksToFinish.Count;
             InternalUpdate();
             if (toProcess == chunksToProcess.Count && toFinish == chunksToFinish.Count)
-                MAX--;
+                idlePassesLeft--;
             else
-                MAX = 100;
+                idlePassesLeft = 100;
             ChunkWorkerThread.Sleep(5);
         }
     }
@@ -1122,21 +1122,21 @@ public class BlockTerrain : MonoBehaviour
 		// Queued build and relight requests are skipped while the chunk still waits in
 		// chunksToFinish. A skipped request is queued again after the clear, for a later pass.
 		List<long> waiting = new List<long>();
-		LinkedListNode<long> queue = chunksToProcessQueued.First;
-		while(queue != null)
+		LinkedListNode<long> node = chunksToProcessQueued.First;
+		while(node != null)
 		{
-			long key = queue.Value;
+			long key = node.Value;
 			Chunk ch;
 			if (!mChunkHashMap.TryGetValue(key, out ch))
 			{
-				queue = queue.Next;
+				node = node.Next;
 				continue;
 			}
 			if (chunksToFinish.Contains(ch))
 			{
 				// there is something existing which should be updated
 				waiting.Add(key);
-				queue = queue.Next;
+				node = node.Next;
 				continue;
 			}
 			
@@ -1155,7 +1155,7 @@ public class BlockTerrain : MonoBehaviour
 					break;
 			}
 			
-			queue = queue.Next;
+			node = node.Next;
 		}
 
         chunksToProcessQueued.Clear();
