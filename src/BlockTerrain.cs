@@ -613,7 +613,7 @@ public class BlockTerrain : MonoBehaviour
 		chunk.maxHeight = Math.Max(y, chunk.maxHeight);
 		// The height map is 16 wide and indexed x + z*16. It only rises: clearing a block does not
 		// lower it.
-		chunk.heightMap[chunkXCoord + chunkZCoord * 16] = Math.Max(y, chunk.heightMap[chunkXCoord + chunkZCoord * 16]);
+		chunk.heightMap[chunkXCoord + chunkZCoord * Chunk.sChunkDim] = Math.Max(y, chunk.heightMap[chunkXCoord + chunkZCoord * Chunk.sChunkDim]);
 		chunk.mBlockData[blockIndex] = newBlockID;
 		chunk.dirty = true;
 
