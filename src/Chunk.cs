@@ -692,11 +692,11 @@ public class Chunk : MonoBehaviour
 
         // The int division happens before the value is assigned to a float, so the result is
         // already a whole chunk index.
-        float xD = (int)Mathf.FloorToInt( pos.x )/sChunkDim;
+        float xD = Mathf.FloorToInt( pos.x )/sChunkDim;
 
         float yD = (int)( pos.y/( ydim - 2 ) );
 
-        float zD = (int)Mathf.FloorToInt( pos.z )/sChunkDim;
+        float zD = Mathf.FloorToInt( pos.z )/sChunkDim;
 
         return new Vector3( xD, yD, zD );
     }
@@ -836,7 +836,7 @@ public class Chunk : MonoBehaviour
                     {
                         continue;
                     }
-                    Queue<Vector3> to = mLightToPropagate[(int)outs.mBrightness];
+                    Queue<Vector3> to = mLightToPropagate[outs.mBrightness];
                     to.Enqueue( tgtPos );
                 }
             }
