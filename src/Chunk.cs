@@ -722,11 +722,11 @@ public class Chunk : MonoBehaviour
         List<LightCube> lightList = mLights;
         // The offset is chunk-local, with no border shift; the last argument is the chunk origin
         // in world x/z.
-        LightCube tmp = new LightCube( 
+        LightCube cube = new LightCube( 
             new Vector3( x,y,z ), lightIntensity, 
             new Vector3( mChunkX * 16, 0f, mChunkZ * 16 ), false );
-        lightList.Add( tmp );
-        return tmp;
+        lightList.Add( cube );
+        return cube;
     }
 
     /// <summary>
@@ -746,10 +746,10 @@ public class Chunk : MonoBehaviour
         Vector3 lightCubePosition = new Vector3( x, y, z );
         for (int i = 0; i < lightList.Count; i++)
         {
-            LightCube outs = lightList[i];
-            if ( outs.mOffset == lightCubePosition  )
+            LightCube cube = lightList[i];
+            if ( cube.mOffset == lightCubePosition  )
             {
-                return outs;
+                return cube;
             }
         }
         return null;
@@ -826,9 +826,9 @@ public class Chunk : MonoBehaviour
                 {
                     continue;
                 }
-                foreach ( LightCube outs in lights )
+                foreach ( LightCube cube in lights )
                 {
-                    Vector3 tgtPos = outs.mOffset + chunkDispl;
+                    Vector3 tgtPos = cube.mOffset + chunkDispl;
                     var blk = materials.blockTypes[ GetCubeType((int)tgtPos.x, (int)tgtPos.y, (int)tgtPos.z)];
                     // A lamp block inside fully opaque, colourless material is left out, since its
                     // light could not spread.
@@ -836,7 +836,7 @@ public class Chunk : MonoBehaviour
                     {
                         continue;
                     }
-                    Queue<Vector3> to = mLightToPropagate[outs.mBrightness];
+                    Queue<Vector3> to = mLightToPropagate[cube.mBrightness];
                     to.Enqueue( tgtPos );
                 }
             }
@@ -1729,13 +1729,13 @@ public class Chunk : MonoBehaviour
             instance.transform.parent = this.transform;
             instance.transform.localPosition = pos + chunkLocalPrefab.transform.position;
 
-            List<GameObject> tmp;
-            if ( !additionalGameObjects.TryGetValue( pos, out tmp ) )
+            List<GameObject> objectsAtPos;
+            if ( !additionalGameObjects.TryGetValue( pos, out objectsAtPos ) )
             {
-                tmp = new List<GameObject>();
-                additionalGameObjects[pos] = tmp;
+                objectsAtPos = new List<GameObject>();
+                additionalGameObjects[pos] = objectsAtPos;
             }
-            tmp.Add( instance );
+            objectsAtPos.Add( instance );
         }
     }
 
@@ -1744,16 +1744,16 @@ public class Chunk : MonoBehaviour
     /// </summary>
     internal void DeleteGameObjectsAt( Vector3 pos )
     {
-        List<GameObject> tmp;
-        if ( !additionalGameObjects.TryGetValue( pos, out tmp ) )
+        List<GameObject> objectsAtPos;
+        if ( !additionalGameObjects.TryGetValue( pos, out objectsAtPos ) )
         {
             return;
         }
-        foreach ( var gameObject in tmp )
+        foreach ( var gameObject in objectsAtPos )
         {
             Destroy( gameObject );
         }
-        tmp.Clear();
+        objectsAtPos.Clear();
     }
 
     public int GetBlock( Vector3 pos )
