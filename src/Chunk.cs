@@ -611,9 +611,9 @@ public class Chunk : MonoBehaviour
     internal void TestChunkData()
     {
         int index = 0;
-        for ( int z = 1; z < 16 + 1; z++ )
+        for ( int z = 1; z < sChunkDim + 1; z++ )
         {
-            for ( int x = 1; x < 16 + 1; x++ )
+            for ( int x = 1; x < sChunkDim + 1; x++ )
             {
                 // flat
                 index = z*zoffset + x*xoffset;
@@ -724,7 +724,7 @@ public class Chunk : MonoBehaviour
         // in world x/z.
         LightCube cube = new LightCube( 
             new Vector3( x,y,z ), lightIntensity, 
-            new Vector3( mChunkX * 16, 0f, mChunkZ * 16 ), false );
+            new Vector3( mChunkX * sChunkDim, 0f, mChunkZ * sChunkDim ), false );
         lightList.Add( cube );
         return cube;
     }
@@ -804,7 +804,7 @@ public class Chunk : MonoBehaviour
         targetLightContainer = sunLight ? mBlockSunLight : mBlockLights;
         foreach (Chunk neighbour in chunkNeighbours)
         {
-            Vector3 chunkDispl = new Vector3(neighbour.mChunkX*16 ,0, neighbour.mChunkZ*16) - new Vector3(mChunkX*16, 0, mChunkZ*16);
+            Vector3 chunkDispl = new Vector3(neighbour.mChunkX*sChunkDim ,0, neighbour.mChunkZ*sChunkDim) - new Vector3(mChunkX*sChunkDim, 0, mChunkZ*sChunkDim);
             if ( sunLight )
             {
                 // Sunlight starts at full level in every column of every neighbour, at height
