@@ -1111,8 +1111,8 @@ public class Chunk : MonoBehaviour
     public void RebuildMeshGeometry()
     {
         chunkState = ChunkState.FinishGeometryBuild;
-        var xMin = 1;
-        var xMax = zdim - 1;
+        var zMin = 1;
+        var zMax = zdim - 1;
 
         var x = 0;
 
@@ -1125,22 +1125,22 @@ public class Chunk : MonoBehaviour
 
         // loop through the entire chunk data, don't touch boundary data.
         var maxHeightTemp = Math.Min( maxHeight + 1, ydim - 1 );
-        // The outer loop runs along array z and the inner along array x, despite the names
-        // centerCtr and zCtr. blockOffset follows the same order.
-        for ( var centerCtr = xMin; centerCtr < xMax; ++centerCtr )
+        // The outer loop runs along array z and the inner along array x. blockOffset follows the
+        // same order.
+        for ( var zCtr = zMin; zCtr < zMax; ++zCtr )
         {
             x = 0;
             blockOffset.z = z;
 
-            int kCenterCtr = centerCtr*zoffset;
-            for ( var zCtr = 1; zCtr < 17; zCtr++ )
+            int zStart = zCtr*zoffset;
+            for ( var xCtr = 1; xCtr < 17; xCtr++ )
             {
-                int zCtrxoffset = kCenterCtr + zCtr*xoffset;
+                int columnStart = zStart + xCtr*xoffset;
                 blockOffset.x = x;
                 for ( var y = 1; y < maxHeightTemp; y++ )
                 {
                     blockOffset.y = y;
-                    int index = zCtrxoffset + y;
+                    int index = columnStart + y;
                     var bi = mBlockData[index];
                     if ( bi == 0 )
                     {
@@ -1273,22 +1273,20 @@ public class Chunk : MonoBehaviour
     public void Relight()
     {
         chunkState = ChunkState.FinishLight;
-        int xMin = 1;
-        int xMax = zdim - 1;
+        int zMin = 1;
+        int zMax = zdim - 1;
 
         // copy block data to LA light float
         var maxHeightLight = Math.Min(maxHeight + 2, ydim);
-        // The loop names are swapped relative to the layout: "x" steps zoffset, "y" steps xoffset
-        // and "z" is the contiguous height.
-        for (int x = 0; x < zdim; x++)
+        for (int z = 0; z < zdim; z++)
         {
-            int zSpanX = x*zoffset;
-            for (int y = 0; y < xdim; y++)
+            int zStart = z*zoffset;
+            for (int x = 0; x < xdim; x++)
             {
-                int xSpanY = zSpanX + y*xoffset;
-                for (int z = 0; z < maxHeightLight; z++)
+                int columnStart = zStart + x*xoffset;
+                for (int y = 0; y < maxHeightLight; y++)
                 {
-                    int index = xSpanY + z;
+                    int index = columnStart + y;
                     LA_Sun_float[index] = mBlockSunLight[index]/15f;
                     LA_Lights_float[index] = mBlockLights[index]/15f;
                 }
@@ -1303,15 +1301,15 @@ public class Chunk : MonoBehaviour
         BlockBase[] blockDB = materials.blockTypes;
 
         currentGeomBuffer.lightVertexCount = 0;
-        for ( var centerctr = xMin; centerctr < xMax; centerctr++ )
+        for ( var zCtr = zMin; zCtr < zMax; zCtr++ )
         {
-            int centerCtrOffset = centerctr * zoffset;
-            for ( var zctr = 1; zctr < 17; zctr++ )
+            int zStart = zCtr * zoffset;
+            for ( var xCtr = 1; xCtr < 17; xCtr++ )
             {
-                int zCtrOffset = centerCtrOffset + zctr * xoffset;
+                int columnStart = zStart + xCtr * xoffset;
                 for ( var y = 1; y < maxHeightTemp; y++ )
                 {
-                    int index = zCtrOffset + y;
+                    int index = columnStart + y;
 
                     int bi = mBlockData[index];
                     if ( bi == 0 )
