@@ -163,42 +163,42 @@ namespace BlockEngine.AI
 			KeyValuePair<float, PathNode> cachedValueNode;
 			PathNode newNode = null;
 
-			// Each parameter set is one move. Here "valid" means rejected: any offset cell fails
-			// the walk check, or any extra cell is blocked.
+			// Each parameter set is one move. It is rejected when any offset cell fails the walk
+			// check, or any extra cell is blocked.
 			foreach (LoopParameter param in mStaticExpandParams)
 			{
-				bool valid = false;
+				bool rejected = false;
 				foreach (Vec3i offset in param.mOffsetList)
 				{
 					if (!IsWalkableIndex(mTerrain, node.x + offset.x, node.y + offset.y, node.z + offset.z, offset.x, offset.y, offset.z))
 					{
-						valid = true;
+						rejected = true;
 						break;
 					}
 				}
 						
-				if (valid == false)
+				if (rejected == false)
 				{
 					foreach (Vec3i offset in param.mAdditionalRequiredNonBlockersList)
 					{
 						if (IsBlockedIndex(mTerrain, node.x + offset.x, node.y + offset.y, node.z + offset.z))
 						{
-							valid = true;
+							rejected = true;
 							break;
 						}
 					}
 				}
 
-				if (valid)
+				if (rejected)
 					continue;
 
-				Vector3 directionVector = new Vector3(node.x + param.mOffsetList[0].x, node.y + param.mOffsetList[0].y, (float)(node.z + param.mOffsetList[0].z));
-				newNode = new PathNode(directionVector, 
+				Vector3 neighbourPosition = new Vector3(node.x + param.mOffsetList[0].x, node.y + param.mOffsetList[0].y, node.z + param.mOffsetList[0].z);
+				newNode = new PathNode(neighbourPosition, 
 				                       node.mCost + param.mCostOffset, -1, node);
 				if (mClosedNodes.Contains(newNode))
 					continue;
 
-				Chunk nodeChunk = mTerrain.GetChunkByPos(directionVector);
+				Chunk nodeChunk = mTerrain.GetChunkByPos(neighbourPosition);
 
 				// Cells in chunks without complete block data are skipped, so routes never enter
 				// unloaded terrain.
@@ -206,7 +206,7 @@ namespace BlockEngine.AI
 					continue;
 
 				// The mask keeps the low 10 bits (0..1023), matching the 1024-entry cost table.
-				int curBlock = mTerrain.GetBlock(directionVector) & 0x3ff;
+				int curBlock = mTerrain.GetBlock(neighbourPosition) & 0x3ff;
 				newNode.mMaterial = curBlock;
 
 				float childHeuristic = sDefaultSearchConfig.mPathCost[curBlock];
