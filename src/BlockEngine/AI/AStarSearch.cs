@@ -126,22 +126,22 @@ namespace BlockEngine.AI
 				return false;
 
 			int idx = Chunk.get1DIndex(x + 1, y, z + 1);
-			int mainBlock = mainChunk.mBlockData[idx - 1];
-			int topBlock = mainChunk.mBlockData[idx];
-			int bottomBlock = mainChunk.mBlockData[idx + 1];
+			int floorBlock = mainChunk.mBlockData[idx - 1];
+			int feetBlock = mainChunk.mBlockData[idx];
+			int headBlock = mainChunk.mBlockData[idx + 1];
 
-			BlockBase mainBlockInfo = terrain.materials.blockTypes[mainBlock];
-			BlockBase headBlockInfo = terrain.materials.blockTypes[topBlock];
-			BlockBase floorBlockInfo = terrain.materials.blockTypes[bottomBlock];
+			BlockBase floorBlockInfo = terrain.materials.blockTypes[floorBlock];
+			BlockBase feetBlockInfo = terrain.materials.blockTypes[feetBlock];
+			BlockBase headBlockInfo = terrain.materials.blockTypes[headBlock];
 
-			bool walkable = mainBlockInfo.IsCollider;
-			bool blockedTop = headBlockInfo.IsCollider;
-			bool blockedBottom = floorBlockInfo.IsCollider;
+			bool walkable = floorBlockInfo.IsCollider;
+			bool blockedFeet = feetBlockInfo.IsCollider;
+			bool blockedHead = headBlockInfo.IsCollider;
 
 			bool afterDelta = false;
 			bool beforeDelta = false;
 
-			return walkable && !blockedTop && !blockedBottom && !afterDelta && !beforeDelta;
+			return walkable && !blockedFeet && !blockedHead && !afterDelta && !beforeDelta;
 		}
 
 		public static bool IsBlockedIndex(BlockTerrain terrain, int x, int y, int z)
