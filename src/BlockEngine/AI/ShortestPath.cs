@@ -41,11 +41,11 @@ namespace BlockEngine.AI
 		public List<Vec3i> mAdditionalRequiredNonBlockersList; 
 		public float mCostOffset; 
 
-		public LoopParameter(List<Vec3i> offsetList, List<Vec3i> nonBlockersList, float co)
+		public LoopParameter(List<Vec3i> offsetList, List<Vec3i> nonBlockersList, float costOffset)
 		{
 			this.mOffsetList = new List<Vec3i> (offsetList);
 			this.mAdditionalRequiredNonBlockersList = new List<Vec3i> (nonBlockersList);
-			this.mCostOffset = co;
+			this.mCostOffset = costOffset;
 		}
 	}
 
