@@ -181,7 +181,7 @@ namespace BlockEngine
 						    && c.mChunkTemperature[ zPos + xPos * Chunk.zdim ] < TerrainGenerators.ExtendedTerrain.desertTreshhold )
 						{
 							BaseEntity be = CreateEntity( ( BaseEntity.EntityType )eType );
-							be.transform.position = new Vector3( ( c.mChunkX * 16 ) + xPos, yPos, ( c.mChunkZ * 16 ) + zPos );
+							be.transform.position = new Vector3( ( c.mChunkX * Chunk.sChunkDim ) + xPos, yPos, ( c.mChunkZ * Chunk.sChunkDim ) + zPos );
 							AddEntity( be );
 						}
 					}
