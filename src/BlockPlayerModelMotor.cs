@@ -123,7 +123,7 @@ public class BlockPlayerModelMotor : MonoBehaviour
 		charController = GetComponent<BlockCharacterController>();	
 		
 		// get all the skinned renderers in the model
-		rendererComponents = (SkinnedMeshRenderer[])GetComponentsInChildren<SkinnedMeshRenderer>(true);
+		rendererComponents = GetComponentsInChildren<SkinnedMeshRenderer>(true);
 		
 		// Head bob offsets are added to this rest position in LateUpdate.
 		initialHeadPosition = headTransform.localPosition;
@@ -381,12 +381,12 @@ public class BlockPlayerModelMotor : MonoBehaviour
 
 		
 		Vector3 dir = lookDir * motion.z + transform.right* motion.x;
-		Vector3 movemhim = (dir* speed + verticalSpeed)*dt;
+		Vector3 moveVector = (dir* speed + verticalSpeed)*dt;
 		if (IsGrounded)
-			movemhim += Vector3.down * charController.skinWidth; // keep grounded on an descent
+			moveVector += Vector3.down * charController.skinWidth; // keep grounded on an descent
 
 		mLastPosition = transform.position;
-		cf = charController.Move (movemhim);
+		cf = charController.Move (moveVector);
 
 		if (transform.position.y < -100) 
 		{
@@ -428,28 +428,28 @@ public class BlockPlayerModelMotor : MonoBehaviour
 		
 		Vector3 normDir = dir.normalized;
 
-		BlockTerrain b = charController.terrain;
-		Chunk fromChunk = b.GetChunkByPos (pos);
+		BlockTerrain terrain = charController.terrain;
+		Chunk fromChunk = terrain.GetChunkByPos (pos);
 		int blockId = fromChunk.GetBlock (pos + Vector3.up * 2);
-		BlockBase blockAbove = b.materials.blockTypes [blockId];
+		BlockBase blockAbove = terrain.materials.blockTypes [blockId];
 		if (blockAbove.IsCollider)  // don't jump if there is a block above us.
 			return false;
 
 
 		// check if the block in front is a collider or inside geometry
-		Chunk targetChunk = b.GetChunkByPos (pos + normDir);
+		Chunk targetChunk = terrain.GetChunkByPos (pos + normDir);
 
 		Debug.DrawLine (pos+normDir, pos+normDir+Vector3.up*0.2f);
 
 		blockId = targetChunk.GetBlock (pos + normDir + Vector3.up* 2);
-		BlockBase blockAway2 = b.materials.blockTypes [blockId];
+		BlockBase blockAway2 = terrain.materials.blockTypes [blockId];
 		if (blockAway2.IsCollider) // don't jump if there is a collider / wall in front.
 			return false;
 
 		Debug.DrawLine (pos+normDir + Vector3.up  * 2, pos+normDir + Vector3.up  * 2.5f);
 
 		blockId = targetChunk.GetBlock (pos + normDir + Vector3.up * 1);
-		BlockBase blockAway1 = b.materials.blockTypes [blockId];
+		BlockBase blockAway1 = terrain.materials.blockTypes [blockId];
 		if (blockAway1.IsCollider) // don't jump if the block in front is inside of geometry
 			return false;
 		
