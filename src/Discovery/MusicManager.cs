@@ -127,14 +127,14 @@ namespace Discovery
 			foreach (int songID in songList)
 			{
 				string songName = mSongs[songID];
-				float hourOfCanonStart = timeList[i];
+				float hourOfSongStart = timeList[i];
 				
 				AudioItem audioItem = AudioController.GetAudioItem(songName);
 				
 				// Only the first sub-item's clip length is used; a missing audio item throws here.
 				float songLength = audioItem.subItems[0].Clip.length / timeDivider;
 				
-				float hourOfSongEnd = hourOfCanonStart + (songLength); 
+				float hourOfSongEnd = hourOfSongStart + (songLength); 
 				
 				i++;
 				// Marks the song end with -1 so the time until the next start stays silent.
