@@ -137,13 +137,13 @@ public class PlayerLogic : MonoBehaviour
 
 							if (modChunk != null)
 							{
-								AudioObject obj = AudioController.Play("stone1");
+								AudioObject placeSound = AudioController.Play("stone1");
 							}
                         }
                     }
                     else
                     {
-                        AudioObject obj = AudioController.Play("glass2");
+                        AudioObject placeSound = AudioController.Play("glass2");
                     }
                 }
             }
