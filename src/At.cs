@@ -35,15 +35,15 @@ internal interface ISingletonMonoBehaviour
 public enum MeasureUnit
 {
     /// <summary>
-    /// UpdateAIEntityTimer unit of measure is 1 tick
+    /// Timer unit of measure is 1 tick
     /// </summary>
     Ticks,
     /// <summary>
-    /// UpdateAIEntityTimer unit of measure is 1 millisecond
+    /// Timer unit of measure is 1 millisecond
     /// </summary>
     Milliseconds,
     /// <summary>
-    /// UpdateAIEntityTimer unit of measure is 1 second
+    /// Timer unit of measure is 1 second
     /// </summary>
     Seconds
 }
