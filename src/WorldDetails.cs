@@ -64,8 +64,8 @@ public class WorldDetails : NGUIPanelLogic
 		// terrain, and the behaviour toggle only for extended terrain.
 		bool GeneratorActive = generationToggle.label.text == "Terrain_Flat";
 		bool GeneratorBehaviour = generationToggle.label.text == "Terrain_Extended";
-		foreach (MaterialButton tag in generatorMaterials) {
-			tag.GetComponent<UIButton> ().isEnabled = GeneratorActive;
+		foreach (MaterialButton button in generatorMaterials) {
+			button.GetComponent<UIButton> ().isEnabled = GeneratorActive;
 		}
 		behaviourToggle.GetComponent<UIButton> ().isEnabled = GeneratorBehaviour;
 	}

@@ -24,8 +24,8 @@ public class WorldMenu : NGUIPanelLogic
 	{
 		slotListLabels = new List<UILabel> ();
 		// slotListLabels is kept in the same index order as slotList.
-		foreach (UIButton tag in slotList) {
-			UILabel label = tag.gameObject.GetComponentInChildren<UILabel>();
+		foreach (UIButton slot in slotList) {
+			UILabel label = slot.gameObject.GetComponentInChildren<UILabel>();
 			slotListLabels.Add ( label);
 		}
 	}
@@ -41,12 +41,12 @@ public class WorldMenu : NGUIPanelLogic
 
 		// Entries in worlds and projectList line up by index. The result of Load is ignored, so a
 		// world that fails to load still gets a slot.
-		for (int num = 0; num < worlds.Count; num++) {
+		for (int i = 0; i < worlds.Count; i++) {
 
-			string key = Path.GetFileNameWithoutExtension( worlds[num]);
+			string projectName = Path.GetFileNameWithoutExtension( worlds[i]);
 	
 			DiscoveryProject project = new DiscoveryProject ();
-			project.Load(key);
+			project.Load(projectName);
 			project.entityManager = null;
 
 			projectList.Add(project);
@@ -75,17 +75,17 @@ public class WorldMenu : NGUIPanelLogic
 		
 		for (int i = 0; i < count; i++) {
 			// Example: with 6 slots on page 2 (index 1), slot 0 shows project 6.
-			int newIndex = i + (currentPageIndex * count);
+			int projectIndex = i + (currentPageIndex * count);
 			
-			if (newIndex < projectList.Count) {
-				string levelName = projectList[newIndex].mWorldName;
+			if (projectIndex < projectList.Count) {
+				string worldName = projectList[projectIndex].mWorldName;
 				
 				slotList [i].isEnabled = true;
-				slotListLabels [i].text = levelName;
+				slotListLabels [i].text = worldName;
 	
 				LevelButton slotButton = slotList[i].GetComponent<LevelButton>();
-				slotButton.projectIndex = newIndex;
-				slotButton.fileName = worlds[ newIndex];
+				slotButton.projectIndex = projectIndex;
+				slotButton.fileName = worlds[ projectIndex];
 
 			}
 			else {
@@ -130,8 +130,8 @@ public class WorldMenu : NGUIPanelLogic
 		string projectName = levelName.text;
 
 		// The world is loaded before confirming so its GUID can name the preview .png to delete.
-		DiscoveryProject temp = new DiscoveryProject ();
-		temp.Load ( projectName);
+		DiscoveryProject project = new DiscoveryProject ();
+		project.Load ( projectName);
 
 		msgBox.OkOnlyMode = false;
 		msgBox.caption.text = Localization.Get ( "DeleteWorld");
@@ -140,7 +140,7 @@ public class WorldMenu : NGUIPanelLogic
 		{
 			SollaRio.ApplicationStorage.DeleteFile ( SollaRio.ApplicationStorage.WorldDataPath + projectName + ".dcdi");
 			SollaRio.ApplicationStorage.DeleteFile ( SollaRio.ApplicationStorage.WorldDataPath + projectName + ".dcda");
-			SollaRio.ApplicationStorage.DeleteFile ( SollaRio.ApplicationStorage.WorldDataPath + temp.mCurrentGUID.ToString () + ".png");
+			SollaRio.ApplicationStorage.DeleteFile ( SollaRio.ApplicationStorage.WorldDataPath + project.mCurrentGUID.ToString () + ".png");
 			// Rescanning rebuilds the list and clears the selection, since the deleted world's
 			// index is gone.
 			OnEnable ();
