@@ -226,7 +226,7 @@ public class Game : MonoBehaviour
             // Detached so the menu camera animation moves it freely instead of following the
             // player.
             mainCam.transform.parent = null;
-			AudioObject obj = AudioController.PlayMusic("maintheme1");
+			AudioController.PlayMusic("maintheme1");
         });
     }
 
@@ -419,10 +419,10 @@ public class Game : MonoBehaviour
 		{
 			if (Input.GetKeyDown (KeyCode.F3))
 			{
-				string name = System.DateTime.Now.ToString ("yyyyMMdd_HHmmss");
+				string timestamp = System.DateTime.Now.ToString ("yyyyMMdd_HHmmss");
 				// Debug screenshots use the world name plus a timestamp; type 1 is overridden to
 				// PNG inside GetScreenshot.
-				GetScreenshot (activeProject.mWorldName + "_" + name, 2048, 1024, 1);
+				GetScreenshot (activeProject.mWorldName + "_" + timestamp, 2048, 1024, 1);
 			}
 
 			if (Input.GetKeyDown (KeyCode.O))
@@ -486,7 +486,7 @@ public class Game : MonoBehaviour
 		foreach (Chunk c in terrain.mChunkHashMap.Values)		
 			c.Save();
 
-		string name = System.DateTime.Now.ToString ("yyyyMMdd_HHmmss");
+		string timestamp = System.DateTime.Now.ToString ("yyyyMMdd_HHmmss");
 
 		string projPath = ApplicationStorage.WorldDataPath + "QUICKSAVE";
 		if (!ApplicationStorage.ExistsDirectory (projPath))
@@ -495,7 +495,7 @@ public class Game : MonoBehaviour
 		string projInWorld = Path.GetFileNameWithoutExtension (terrain.filename);
 		// Example: world "castle" at 09:05:03 on the 3rd of a month yields
 		// QS_yyyyMMdd_090503_castle.zip under QUICKSAVE.
-		string filename = projPath + ApplicationStorage.sPathDelimiter + "QS_" + name + "_" + projInWorld + ".zip";
+		string filename = projPath + ApplicationStorage.sPathDelimiter + "QS_" + timestamp + "_" + projInWorld + ".zip";
 
 		Stream fs = ApplicationStorage.GetFile (filename, FileMode.OpenOrCreate, FileAccess.ReadWrite);
 		try
@@ -569,7 +569,7 @@ public class Game : MonoBehaviour
 		float top_x = 0f;
 		float top_y = 0f;
 
-		NWRandom ir = terrain.NonDetermRand;
+		NWRandom rand = terrain.NonDetermRand;
 
 		// The cast throws unless the material at index mat is a MeshBlock.
 		MeshBlock mb = (MeshBlock)Materials.Instance.blockTypes [mat];
@@ -594,23 +594,23 @@ public class Game : MonoBehaviour
 
 		part = ObjectPoolController.Instantiate (cubeFragmentPrefab).GetComponent<CubeFragment>();
 		// Sideways speed ranges over ±spreadfactor/2; upward speed ranges from 3 to 6.
-		part.Init (posOffset, new Vector3 (spreadfactor * ((float)ir.NextDouble () - 0.5f), up_force + up_force * (float)ir.NextDouble (), spreadfactor * ((float)ir.NextDouble () - 0.5f)), top_x, top_y, lifetime, size);
+		part.Init (posOffset, new Vector3 (spreadfactor * ((float)rand.NextDouble () - 0.5f), up_force + up_force * (float)rand.NextDouble (), spreadfactor * ((float)rand.NextDouble () - 0.5f)), top_x, top_y, lifetime, size);
 
 		//left = west
 		part = ObjectPoolController.Instantiate (cubeFragmentPrefab).GetComponent<CubeFragment>();
-		part.Init (posOffset, new Vector3 (spreadfactor * ((float)ir.NextDouble () - 0.5f), up_force + up_force * (float)ir.NextDouble (), spreadfactor * ((float)ir.NextDouble () - 0.5f)), left_x, left_y, lifetime, size);
+		part.Init (posOffset, new Vector3 (spreadfactor * ((float)rand.NextDouble () - 0.5f), up_force + up_force * (float)rand.NextDouble (), spreadfactor * ((float)rand.NextDouble () - 0.5f)), left_x, left_y, lifetime, size);
 		//right = east
 		part = ObjectPoolController.Instantiate (cubeFragmentPrefab).GetComponent<CubeFragment>();
-		part.Init (posOffset, new Vector3 (spreadfactor * ((float)ir.NextDouble () - 0.5f), up_force + up_force * (float)ir.NextDouble (), spreadfactor * ((float)ir.NextDouble () - 0.5f)), right_x, right_y, lifetime, size);
+		part.Init (posOffset, new Vector3 (spreadfactor * ((float)rand.NextDouble () - 0.5f), up_force + up_force * (float)rand.NextDouble (), spreadfactor * ((float)rand.NextDouble () - 0.5f)), right_x, right_y, lifetime, size);
 		//front = south
 		part = ObjectPoolController.Instantiate (cubeFragmentPrefab).GetComponent<CubeFragment>();
-		part.Init (posOffset, new Vector3 (spreadfactor * ((float)ir.NextDouble () - 0.5f), up_force + up_force * (float)ir.NextDouble (), spreadfactor * ((float)ir.NextDouble () - 0.5f)), front_x, front_y, lifetime, size);
+		part.Init (posOffset, new Vector3 (spreadfactor * ((float)rand.NextDouble () - 0.5f), up_force + up_force * (float)rand.NextDouble (), spreadfactor * ((float)rand.NextDouble () - 0.5f)), front_x, front_y, lifetime, size);
 
 		part = ObjectPoolController.Instantiate (cubeFragmentPrefab).GetComponent<CubeFragment>();
-		part.Init (posOffset, new Vector3 (spreadfactor * ((float)ir.NextDouble () - 0.5f), up_force + up_force * (float)ir.NextDouble (), spreadfactor * ((float)ir.NextDouble () - 0.5f)), back_x, back_y, lifetime, size);
+		part.Init (posOffset, new Vector3 (spreadfactor * ((float)rand.NextDouble () - 0.5f), up_force + up_force * (float)rand.NextDouble (), spreadfactor * ((float)rand.NextDouble () - 0.5f)), back_x, back_y, lifetime, size);
 
 		part = ObjectPoolController.Instantiate (cubeFragmentPrefab).GetComponent<CubeFragment>();
-		part.Init (posOffset, new Vector3 (spreadfactor * ((float)ir.NextDouble () - 0.5f), up_force + up_force * (float)ir.NextDouble (), spreadfactor * ((float)ir.NextDouble () - 0.5f)), bottom_x, bottom_y, lifetime, size);
+		part.Init (posOffset, new Vector3 (spreadfactor * ((float)rand.NextDouble () - 0.5f), up_force + up_force * (float)rand.NextDouble (), spreadfactor * ((float)rand.NextDouble () - 0.5f)), bottom_x, bottom_y, lifetime, size);
 	}
 
 	public IEnumerator LoadAlternativeTextureSet (string alternativetexpath)
@@ -625,8 +625,8 @@ public class Game : MonoBehaviour
 
 		if (www.error == null)
 		{
-			Texture2D temp = www.texture;
-			temp.filterMode = FilterMode.Point;
+			Texture2D texture = www.texture;
+			texture.filterMode = FilterMode.Point;
 
 			foreach (Material mat in Materials.Instance.blockMaterials)
 			{
@@ -634,11 +634,11 @@ public class Game : MonoBehaviour
 				// theirs.
 				if (mat.mainTexture != null)
 					if (mat.mainTexture.name == Materials.Instance.materialIconTexture.name)
-						mat.mainTexture = temp;
+						mat.mainTexture = texture;
 			}
 
-			Materials.Instance.materialIconTexture = temp;
-			Materials.Instance.mainPreviewMaterial.mainTexture = temp;			
+			Materials.Instance.materialIconTexture = texture;
+			Materials.Instance.mainPreviewMaterial.mainTexture = texture;			
 			Materials.Instance.Compile ();
 
 			// Recorded only on success, so a failed load keeps the previous set name for saving.
