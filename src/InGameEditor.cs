@@ -77,16 +77,16 @@ public class InGameEditor : MonoBehaviour
 
     void ModifyStreamReceived(object sender, EventArgs<byte[]> e)
     {
-        MemoryStream visitedChunkStream = new MemoryStream();
-        visitedChunkStream.Write(e.Value, 0, e.Value.Length);
-        visitedChunkStream.Position = 0;
+        MemoryStream blockStream = new MemoryStream();
+        blockStream.Write(e.Value, 0, e.Value.Length);
+        blockStream.Position = 0;
 
         List<Chunk> visitedChunks = new List<Chunk>();
-        int count = StreamHelpers.ReadInt32(visitedChunkStream);
+        int count = StreamHelpers.ReadInt32(blockStream);
         for (int i = 0; i < count; i++)
         {
-            Vector3 pos = StreamHelpers.ReadVector(visitedChunkStream);
-            int mat = StreamHelpers.ReadInt32(visitedChunkStream);
+            Vector3 pos = StreamHelpers.ReadVector(blockStream);
+            int mat = StreamHelpers.ReadInt32(blockStream);
 
             var chunk = this.terrain.SetBlockReal(pos, mat);
             BlockBase block = this.terrain.materials.blockTypes[mat];
@@ -101,16 +101,16 @@ public class InGameEditor : MonoBehaviour
 
     public void terrain_ModifiedBlocksReceived(object sender, EventArgs<Queue<Touple<Vector3, int>>> e)
     {
-        MemoryStream visitedChunkStream = new MemoryStream();
-        Queue<Touple<Vector3, int>> visitedChunks = e.Value;
-        StreamHelpers.WriteInt32(visitedChunkStream, visitedChunks.Count);
-        while (visitedChunks.Count > 0)
+        MemoryStream blockStream = new MemoryStream();
+        Queue<Touple<Vector3, int>> modifiedBlocks = e.Value;
+        StreamHelpers.WriteInt32(blockStream, modifiedBlocks.Count);
+        while (modifiedBlocks.Count > 0)
         {
-            var chunk = visitedChunks.Dequeue();
-            StreamHelpers.WriteVector(visitedChunkStream, chunk.mA);
-            StreamHelpers.WriteInt32(visitedChunkStream, chunk.mB);
+            var block = modifiedBlocks.Dequeue();
+            StreamHelpers.WriteVector(blockStream, block.mA);
+            StreamHelpers.WriteInt32(blockStream, block.mB);
         }
-        byte[] buffer = StreamHelpers.GetBytes(visitedChunkStream);
+        byte[] buffer = StreamHelpers.GetBytes(blockStream);
         this.ModifyStreamReceived(null, new EventArgs<byte[]>(buffer));
     }
 
@@ -656,9 +656,9 @@ public class InGameEditor : MonoBehaviour
                 NWPlatformSpecific.CopyStream(terrain.worldDataStream, backup);
             }
 
-            string saveFile2 = "QUICKSAVE/QS_" + prefix + "_" + Path.GetFileNameWithoutExtension(
+            string saveFile = "QUICKSAVE/QS_" + prefix + "_" + Path.GetFileNameWithoutExtension(
                         terrain.filename) + ".zip";
-            using (FileStream fs = File.OpenWrite(saveFile2))
+            using (FileStream fs = File.OpenWrite(saveFile))
             {
                 using (var zip = new Ionic.Zip.ZipFile())
                 {
@@ -676,7 +676,7 @@ public class InGameEditor : MonoBehaviour
             NWPlatformSpecific.CopyStream(backup, stream);
             stream.Close();
 
-            file = saveFile2;
+            file = saveFile;
         }
 
         // A callback that returns null means nothing was saved, so no message is shown.
@@ -751,17 +751,17 @@ public class InGameEditor : MonoBehaviour
             Rect labelTextbox = new Rect(x, y, 500, 30);
             GUI.Label(labelTextbox, "Level :");
 
-            Rect readOnlyTextbox = new Rect(x, y + 30, 500, 30);
-            String newName = GUI.TextField(readOnlyTextbox, terrain.filename);
+            Rect filenameTextbox = new Rect(x, y + 30, 500, 30);
+            String newName = GUI.TextField(filenameTextbox, terrain.filename);
             if (newName != terrain.filename)
             {
                 terrain.filename = newName;
             }
-            var visualFilesPerLine = files.Length;
+            var fileCount = files.Length;
             int width = Screen.width / 2;
-            this.scrollPosition = GUI.BeginScrollView(new Rect(10, y + 60, width - 10, Screen.height - 160), scrollPosition, new Rect(0, 0, width - 30, visualFilesPerLine * 30));
+            this.scrollPosition = GUI.BeginScrollView(new Rect(10, y + 60, width - 10, Screen.height - 160), scrollPosition, new Rect(0, 0, width - 30, fileCount * 30));
 
-            for (int i = 0; i < visualFilesPerLine; i++)
+            for (int i = 0; i < fileCount; i++)
             {
                 if (GUI.Button(new Rect(0, i * 30, width - 130, 30), files[i]))
                 {
@@ -770,16 +770,16 @@ public class InGameEditor : MonoBehaviour
             }
             GUI.EndScrollView();
 
-            String[] temp = ApplicationStorage.GetDirectoryFiles("./", "*.png");
-            visualFilesPerLine = temp.Length;
-            this.scrollPosition2 = GUI.BeginScrollView(new Rect(width + 10, y + 60, width - 20, Screen.height - 160), this.scrollPosition2, new Rect(0, 0, width - 50, visualFilesPerLine * 30));
-            for (int i = 0; i < visualFilesPerLine; i++)
+            String[] textureFiles = ApplicationStorage.GetDirectoryFiles("./", "*.png");
+            fileCount = textureFiles.Length;
+            this.scrollPosition2 = GUI.BeginScrollView(new Rect(width + 10, y + 60, width - 20, Screen.height - 160), this.scrollPosition2, new Rect(0, 0, width - 50, fileCount * 30));
+            for (int i = 0; i < fileCount; i++)
             {
-                if (GUI.Button(new Rect(0, i * 30, width - 130, 30), temp[i]))
+                if (GUI.Button(new Rect(0, i * 30, width - 130, 30), textureFiles[i]))
                 {
                     if (TextureLoaded != null)
                     {
-                        EventArgs<string> erg = new EventArgs<string>(temp[i]);
+                        EventArgs<string> erg = new EventArgs<string>(textureFiles[i]);
                         TextureLoaded(this, erg);
                     }
                 }
