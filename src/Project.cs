@@ -117,7 +117,6 @@ public class Project {
     }
 
     public bool SaveToStream(Stream projectMetaStream) {
-        ValuesDictionary project = new ValuesDictionary();
         try {
             projectMetaStream.Position = 0;
             ValuesDictionary metaData = SyncToDataContainer();
