@@ -526,7 +526,7 @@ public class Game : MonoBehaviour
 		terrain.mChunkGenerationType = activeProject.ChunkGenerationType;
 
 		// Index 2 must be a FlatLand generator or this cast throws.
-		TerrainGenerators.FlatLand flatLand = (TerrainGenerators.FlatLand)terrain.terrainGenerators[2];
+		TerrainGenerators.FlatLand flatLand = (TerrainGenerators.FlatLand)terrain.terrainGenerators[(int)BlockTerrain.TerrainGenerationType.TG_FlatLand];
 		// Copies as many materials as the generator has; the project array must be at least that
 		// long.
 		for(int i = 0; i < flatLand.mDefaultMaterial.Length;i++)
