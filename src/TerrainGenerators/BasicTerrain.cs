@@ -31,7 +31,7 @@ namespace TerrainGenerators
             // 0.0390625 is 1/25.6; with the *4 octave, the second noise varies four times faster.
             float perlinScaleCoeff = 0.0390625f;
 
-            int chunkWidth = 16; 
+            int chunkWidth = Chunk.sChunkDim; 
             int chunkHeight = Chunk.sChunkHeight; 
 
             int cpX = ch.mChunkX * chunkWidth;

@@ -37,7 +37,7 @@ namespace TerrainGenerators
 
             float perlinScaleCoeff = 0.0390625f;
 
-            int chunkWidth = 16;
+            int chunkWidth = Chunk.sChunkDim;
             int chunkHeight = Chunk.sChunkHeight;
 
             int cpX = ch.mChunkX * chunkWidth;

@@ -19,7 +19,7 @@ namespace TerrainGenerators {
 
 
         override public void GenerateChunk(Chunk ch) {
-            int chunkWidth = 16;
+            int chunkWidth = Chunk.sChunkDim;
             int chunkHeight = Chunk.sChunkHeight;
 
             int cpX = ch.mChunkX * chunkWidth;
