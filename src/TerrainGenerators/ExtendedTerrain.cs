@@ -56,7 +56,7 @@ namespace TerrainGenerators
 
             // Temperature noise is sampled at 1/256 per block, much coarser than the terrain
             // noise.
-            float humLevelPerlinCoeff = 1f / (chunkWidth * 16);
+            float temperaturePerlinCoeff = 1f / (chunkWidth * 16);
             const float perlinCoeff3 = 18;
             float treeEndHeigth = 32;
             const float perlinCoeff4 = 1.25f;
@@ -77,7 +77,7 @@ namespace TerrainGenerators
                     int cIdx = cZ + cx * Chunk.xoffset;
                     
                     // Noise scaled by 0.4 and offset by 0.3 centres temperature around 0.3.
-                    float humLevel = SimplexNoise.GetNoise(x * humLevelPerlinCoeff, z * humLevelPerlinCoeff) * 0.4f + 0.3f;
+                    float temperature = SimplexNoise.GetNoise(x * temperaturePerlinCoeff, z * temperaturePerlinCoeff) * 0.4f + 0.3f;
 
                     int y = ((int)(perlinCoeff1 * Math.Pow(Math.Abs(SimplexNoise.GetNoise(x * perlinScaleCoeff, z * perlinScaleCoeff)), 2) * 0.175f * chunkHeight));
                     y += (int)(perlinCoeff3 * (SimplexNoise.GetNoise((x * perlinScaleCoeff*0.3f), (z * perlinScaleCoeff*0.3f)) +0.95f));
@@ -90,18 +90,18 @@ namespace TerrainGenerators
                     if (y <= 1) y = 1; 
                     if (y > chunkHeight - 2) y = chunkHeight - 2;
 
-                    if (humLevel < desertTreshhold)
+                    if (temperature < desertTreshhold)
                     {
                         // Non-desert columns cool by 0.01 per block of height, so high ground
                         // turns arctic; e.g. 0.3 at y=40 becomes -0.1.
-                        humLevel = humLevel - 0.01f * y;
+                        temperature = temperature - 0.01f * y;
                     }
                     // Stored per column with index cz + cx*zdim; later passes read this instead of
                     // recomputing.
-                    chunkTemperature[cz + cx*Chunk.zdim] = humLevel;
-                    if (humLevel > desertTreshhold)
+                    chunkTemperature[cz + cx*Chunk.zdim] = temperature;
+                    if (temperature > desertTreshhold)
                         blockData[cIdx + y] = 12;
-                    else if (humLevel > arcticTreshhold)
+                    else if (temperature > arcticTreshhold)
                         blockData[cIdx + y] = 2;
                     else blockData[cIdx + y] = 1026;
 
@@ -192,9 +192,9 @@ namespace TerrainGenerators
                                         // Rolls 1..4 give log 17, 5..6 give 186; rolls 1 and 4
                                         // (rn%3==1) use 185 for leaves.
                                         int treeType = rn < 5 ? 17 : 186;
-                                        int treeHeightType = (rn % 3 == 1) ? 185 : 18;
+                                        int leafType = (rn % 3 == 1) ? 185 : 18;
                         
-                                        deferredObjects.Add(new DeferredCreation(cx, i, cz, treeType, 4, 6, treeHeightType));//tree
+                                        deferredObjects.Add(new DeferredCreation(cx, i, cz, treeType, 4, 6, leafType));//tree
                                         
                                     }
                                 }
