@@ -40,7 +40,7 @@ public class Torch : MeshBlock
 			{
 				// The light's origin is the chunk's world corner; X and Z scale by 16 but Y does
 				// not.
-				LightCube nc = new LightCube ( posInChunk, (byte) (mLightColor.grayscale * 15), new Vector3 ( c.mChunkX * 16, c.mChunkY, c.mChunkZ * 16 ), mBlockID == 50 );
+				LightCube nc = new LightCube ( posInChunk, (byte) (mLightColor.grayscale * 15), new Vector3 ( c.mChunkX * Chunk.sChunkDim, c.mChunkY, c.mChunkZ * Chunk.sChunkDim ), mBlockID == 50 );
 				c.mLights.Add ( nc );
 			}
 			t.SetBlock ( pos, mBlockID + (orientation << 10));
