@@ -33,9 +33,9 @@ public class RealtimeBlockLight : MonoBehaviour {
 
         if (testTerrain.mChunkHashMap.TryGetValue(nIdx, out currChunk)) {
             
-            // Chunks below state 5 are skipped; no light is added, so nothing is removed next
+            // Chunks before WaitingForRelight are skipped; no light is added, so nothing is removed next
             // frame.
-            if ((int)currChunk.CurrentChunkState < 5) return;
+            if (currChunk.CurrentChunkState < Chunk.ChunkState.WaitingForRelight) return;
             
             Vector3 blkPos = Chunk.GetPosInChunkCoords(transform.position); // obj - chunk origin
             // Placed one block below the object's block position.
