@@ -22,8 +22,8 @@ public class Lighter : MeshBlock
 		}
 		else
 		{
-			int blockUnderRedstone = t.GetBlock ( pos );
-			BlockBase baseType = t.materials.blockTypes [ blockUnderRedstone ];
+			int blockID = t.GetBlock ( pos );
+			BlockBase baseType = t.materials.blockTypes [ blockID ];
 			// Only a block whose value is 46 can be lit; anything else returns null and the
 			// terrain is unchanged.
 			if ( baseType.mValue != 46 )
