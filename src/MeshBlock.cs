@@ -49,7 +49,7 @@ public class MeshBlock : BlockBase
 		//load materials from here
 		Materials materials = Materials.Instance;
 		if ((materials == null) || (!materials.Compiled)) {
-			materials = FindObjectOfType<Materials>() as Materials;
+			materials = FindObjectOfType<Materials>();
 			if ((materials.mLPC == null) || (materials.blockTypes == null)) {
 				materials.Compile();
 			}
@@ -170,7 +170,7 @@ public class MeshBlock : BlockBase
 			previewGO.layer = LayerMask.NameToLayer("Icon");
 			// now we are ready to render     
 			if (materials == null) {
-				materials = FindObjectOfType<Materials>() as Materials;
+				materials = FindObjectOfType<Materials>();
 				if ((materials.mLPC == null) || (materials.blockTypes == null)) {
 					materials.Compile();
 				}
