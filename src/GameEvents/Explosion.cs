@@ -85,9 +85,9 @@ namespace GameEvents
             {
                 Vector3 point = mSphereOffsets[i] + center;
                 
-                int xx = (int)Math.Floor((double)point.x);
-                int yy = (int)Math.Floor((double)point.y);
-                int zz = (int)Math.Floor((double)point.z);
+                int xx = (int)Math.Floor(point.x);
+                int yy = (int)Math.Floor(point.y);
+                int zz = (int)Math.Floor(point.z);
 
                 // Skips the bottom two and top two layers so the terrain floor and ceiling are
                 // never removed.
