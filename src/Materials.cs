@@ -126,8 +126,8 @@ public class Materials : MonoBehaviour {
 		List<Touple<Light, bool>> allLights = new List<Touple<Light,bool>>();
 		// Only active lights are found, and each one's own activeSelf is recorded so it can be put
 		// back exactly as it was.
-		Light[] allmLights = GameObject.FindObjectsOfType<Light>();
-		foreach(Light l in allmLights){
+		Light[] activeLights = GameObject.FindObjectsOfType<Light>();
+		foreach(Light l in activeLights){
 			allLights.Add(new Touple<Light, bool>(l, l.gameObject.activeSelf));
 			l.gameObject.SetActive(false);
 		}
@@ -183,12 +183,12 @@ public class Materials : MonoBehaviour {
 			if(!c.gameObject.activeSelf){
 				continue;
 			}
-			List<LightProbe> tL = new List<LightProbe>();
-			mLPC[c.sourceMeshTransform] = tL;
+			List<LightProbe> probes = new List<LightProbe>();
+			mLPC[c.sourceMeshTransform] = probes;
 			for(int i=0;i<c.transform.childCount;i++){
 				LightProbe l = c.transform.GetChild(i).GetComponent<LightProbe>();
 				if(l){
-					tL.Add(l);
+					probes.Add(l);
 				}
 			}
 		}
