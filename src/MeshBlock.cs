@@ -186,11 +186,11 @@ public class MeshBlock : BlockBase
 			iconCam.Render();
 			
 			RenderTexture.active = rt;
-			Texture2D text = new Texture2D(materials.iconSize, materials.iconSize, TextureFormat.ARGB32, false);
-			text.name = "IconTexture";
-			text.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0, false);
-			text.Apply();
-			iconTexture = text;
+			Texture2D texture = new Texture2D(materials.iconSize, materials.iconSize, TextureFormat.ARGB32, false);
+			texture.name = "IconTexture";
+			texture.ReadPixels(new Rect(0, 0, rt.width, rt.height), 0, 0, false);
+			texture.Apply();
+			iconTexture = texture;
 			
 			RenderTexture.active = null; // added to avoid errors 
 			iconCam.gameObject.SetActive(false);
@@ -209,7 +209,7 @@ public class MeshBlock : BlockBase
 		List<Vector3> triVectorList = new List<Vector3>();
 		List<Vector2> uvVectorList = new List<Vector2>();
 		List<int> triangleList = new List<int>();
-		Matrix4x4 m2 = Matrix4x4.TRS(Vector3.one * 0.5f, Quaternion.identity, Vector3.one);
+		Matrix4x4 halfBlockOffset = Matrix4x4.TRS(Vector3.one * 0.5f, Quaternion.identity, Vector3.one);
 		List<List<int>> lightMapList = new List<List<int>>();
 		List<List<Vector3>> vectors = new List<List<Vector3>>();
 		
@@ -235,7 +235,7 @@ public class MeshBlock : BlockBase
 				Matrix4x4 localMatrix = Matrix4x4.TRS(transform.position, transform.rotation, transform.localScale);
 				Matrix4x4 parentMat = Matrix4x4.TRS(base.transform.localPosition, base.transform.localRotation, base.transform.localScale);
 				localMatrix = Matrix4x4.TRS(Vector3.one * -0.5f, Quaternion.identity, Vector3.one) * localMatrix; 
-				localMatrix = m2 * parentMat * localMatrix;
+				localMatrix = halfBlockOffset * parentMat * localMatrix;
 
 				verts[k] = localMatrix.MultiplyPoint3x4(verts[k]);
 				
