@@ -45,7 +45,7 @@ public class GeometryBuffer
         indexCount = new int[materialCount];
     }
     
-    static int sChunkHeight = 64;
+    static int sChunkHeight = Chunk.sChunkHeight;
     
                 
     internal static int[] trivialMeshIndices = new int[3];    
