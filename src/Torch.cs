@@ -40,8 +40,8 @@ public class Torch : MeshBlock
 			{
 				// The light's origin is the chunk's world corner; X and Z scale by 16 but Y does
 				// not.
-				LightCube nc = new LightCube ( posInChunk, (byte) (mLightColor.grayscale * 15), new Vector3 ( c.mChunkX * Chunk.sChunkDim, c.mChunkY, c.mChunkZ * Chunk.sChunkDim ), mBlockID == 50 );
-				c.mLights.Add ( nc );
+				LightCube lightCube = new LightCube ( posInChunk, (byte) (mLightColor.grayscale * 15), new Vector3 ( c.mChunkX * Chunk.sChunkDim, c.mChunkY, c.mChunkZ * Chunk.sChunkDim ), mBlockID == 50 );
+				c.mLights.Add ( lightCube );
 			}
 			t.SetBlock ( pos, mBlockID + (orientation << 10));
 			// On placement PostSetOrRemove runs twice, first with false and then with true from
